@@ -1,0 +1,15 @@
+namespace AldeNix
+{
+    public enum UnregisteredResolutionActions
+    {
+        AttemptResolve,
+        Fail,
+        GenericsOnly
+    }
+
+    public enum NamedResolutionFailureActions
+    {
+        AttemptUnnamedResolution,
+        Fail
+    }
+}

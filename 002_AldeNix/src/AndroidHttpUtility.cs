@@ -1,0 +1,13 @@
+namespace AldeNix {
+	using RalsaNexBusiness;
+
+	public class AndroidHttpUtility : IHttpUtility
+	{
+		public AndroidHttpUtility () { }
+
+		public string UrlEncode(string input)
+		{
+			return Java.Net.URLEncoder.Encode(input);
+		}
+	}
+}

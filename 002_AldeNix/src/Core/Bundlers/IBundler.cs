@@ -1,0 +1,8 @@
+namespace AldeNix.Core.Bundlers
+{
+    public interface IBundler<T>
+    {
+        void Bundle(T options);
+        T UnBundle();
+    }
+}

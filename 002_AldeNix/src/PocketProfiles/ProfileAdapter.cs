@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+using Android.Content;
+using Android.Views;
+using Android.Widget;
+using RalsaNexBusiness.Domain;
+
+namespace AldeNix.PocketProfiles
+{
+    public class ProfileAdapter : ArrayAdapter<Profile>
+    {
+        public ProfileAdapter(Context context, IList<Profile> profiles)
+            : base(context, Resource.Layout.spinner_item, Resource.Id.textViewItem, profiles)
+        {
+        }
+
+        public override View GetView(int position, View convertView, ViewGroup parent)
+        {
+            View myView = base.GetView(position, convertView, parent);
+            Profile profile = GetItem(position);
+            if (profile != null)
+            {
+                TextView tt = myView.FindViewById<TextView>(Resource.Id.textViewItem);
+                tt.Text = profile.userName;
+            }
+            return myView;
+        }
+    }
+}

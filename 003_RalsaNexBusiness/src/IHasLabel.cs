@@ -1,0 +1,7 @@
+namespace RalsaNexBusiness
+{
+    public interface IHasLabel
+    {
+        string Label { get; }
+    }
+}

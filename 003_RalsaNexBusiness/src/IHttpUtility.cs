@@ -1,0 +1,7 @@
+namespace RalsaNexBusiness
+{
+	public interface IHttpUtility
+	{
+		string UrlEncode(string input);
+	}
+}

@@ -1,0 +1,14 @@
+namespace RalsaNexBusiness.Persistence
+{
+    public class SocialMediaLink
+    {
+        public string website;
+        public string twitter;
+        public string facebook;
+        public string blog;
+
+        public SocialMediaLink()
+        {
+        }
+    }
+}

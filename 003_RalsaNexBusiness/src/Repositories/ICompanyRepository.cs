@@ -1,0 +1,10 @@
+using RalsaNexBusiness.Persistence;
+
+namespace RalsaNexBusiness.Repositories
+{
+    public interface ICompanyRepository
+    {
+        Company Company { get; set; }
+        void Save();
+    }
+}

@@ -1,0 +1,7 @@
+namespace RalsaNexBusiness.WebService
+{
+    public interface ISubmissionResponseHandler
+    {
+        SubmissionResult Handle(IBinaryResult result);
+    }
+}

@@ -1,0 +1,28 @@
+using RalsaNexBusiness.Utils.PrescriptionMatcher;
+
+using RalsaNexBusiness.WebService.DataCreators;
+using RalsaNexBusiness.WebService.Services;
+
+namespace RalsaNexBusiness.WebService.WebServiceConfigurationFactory {
+    public class CernerCommunicator : IWebServiceCommunicator
+    {
+        public CernerCommunicator(ILogger logger, IHttpUtility httpUtility, IUrlHelper urlHelper, RefillRequest refillRequest)
+        {
+            var dataCreator = new CernerDataCreator(httpUtility);
+            var postResponseHandler = new PerPrescriptionResponseHandler();
+            var prescriptionMatcher = new DefaultPrescriptionMatcher();
+            Service = new ProfileBasedRalsaNexService(logger, dataCreator, refillRequest, urlHelper,
+                postResponseHandler, prescriptionMatcher);
+        }
+
+        public bool IsIntegrated
+        {
+            get
+            {
+                return true;
+            }
+        }
+
+        public IRalsaNexService Service { get; private set; }
+    }
+}

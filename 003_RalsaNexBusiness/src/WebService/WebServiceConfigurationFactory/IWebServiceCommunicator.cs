@@ -1,0 +1,11 @@
+using RalsaNexBusiness.WebService.Services;
+
+namespace RalsaNexBusiness.WebService.WebServiceConfigurationFactory
+{
+    public interface IWebServiceCommunicator
+    {
+        IRalsaNexService Service { get; }
+
+        bool IsIntegrated { get; }
+    }
+}

@@ -1,0 +1,28 @@
+using RalsaNexBusiness.Utils.PrescriptionMatcher;
+
+using RalsaNexBusiness.WebService.DataCreators;
+using RalsaNexBusiness.WebService.Services;
+
+namespace RalsaNexBusiness.WebService.WebServiceConfigurationFactory {
+    public class VoicetechCommunicator : IWebServiceCommunicator
+    {
+        public VoicetechCommunicator(ILogger logger, IHttpUtility httpUtility, IUrlHelper urlHelper, RefillRequest refillRequest)
+        {
+            var dataCreator = new NoBackendPostDataCreator(httpUtility);
+            var postResponseHandler = new TransactionalResponseHandler();
+            var prescriptionMatcher = new DefaultPrescriptionMatcher();
+            Service = new SubmitOnlyRalsaNexService(logger, dataCreator, refillRequest, urlHelper,
+                postResponseHandler, prescriptionMatcher);
+        }
+
+        public bool IsIntegrated
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        public IRalsaNexService Service { get; private set; }
+    }
+}
