@@ -146,6 +146,16 @@ namespace RalsaNexBusiness.Persistence
             get { return GetPropertyValue("needs_profile_patient_auth_code"); }
         }
 
+        public bool needs_lastname
+        {
+            get { return GetPropertyValue("needs_lastname"); }
+        }
+
+        public bool needs_phone_number
+        {
+            get { return GetPropertyValue("needs_phone_number"); }
+        }
+
         private bool GetPropertyValue(string property)
         {
             if (configuration == null)

@@ -69,7 +69,7 @@ namespace RalsaNexBusiness.Repositories
         {
             if (profile == null)
                 return new ValidationResult(false, "profile passed in was null");
-            var userNameQuery = _connection.Query<RalsaNexBusiness.Domain.Profile>("select * from Profiles where profileId = ?", profile.profileId);
+            var userNameQuery = _connection.Query<RalsaNexBusiness.Domain.Profile>("select * from Profiles where userName = ?", profile.userName ?? string.Empty);
             var isUpdate = false;
             if (userNameQuery.Count > 0)
                 isUpdate = true;
@@ -105,6 +105,8 @@ namespace RalsaNexBusiness.Repositories
                                         profile.email ?? string.Empty, profile.location_id ?? string.Empty, profile.patient_auth_code ?? string.Empty };
             }
             rowsAffected = _connection.Execute(insertQuery, args);
+            if (!isUpdate && rowsAffected == 1)
+                profile.profileId = _connection.ExecuteScalar<int>("select last_insert_rowid()");
             return new ValidationResult((rowsAffected == 1), (rowsAffected == 1) ? "Profile saved" : "Could not save profile");
         }
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using RalsaNexBusiness.Domain;
-using RalsaNexBusiness.WebService.Communicators;
 using RalsaNexBusiness.WebService.Services;
 using RalsaNexBusiness.WebService.DataCreators;
 using RalsaNexBusiness.Utils.PrescriptionMatcher;

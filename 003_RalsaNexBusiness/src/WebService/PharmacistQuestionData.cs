@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using RalsaNexBusiness.Domain;
 using RalsaNexBusiness.fastJson;
 
@@ -17,6 +18,23 @@ namespace RalsaNexBusiness.WebService
 		public string ToJSON()
 		{
 			return JSON.Instance.ToJSON(this, false);
+		}
+
+		/// <summary>
+		/// The question as form fields, nested under pharmacist_question like the JSON form.
+		/// </summary>
+		public Dictionary<string, string> ToDictionary()
+		{
+			return new Dictionary<string, string>
+			{
+				{"pharmacist_question[pharmacy]", pharmacist_question.pharmacy},
+				{"pharmacist_question[first_name]", pharmacist_question.first_name},
+				{"pharmacist_question[last_name]", pharmacist_question.last_name},
+				{"pharmacist_question[patient_email]", pharmacist_question.patient_email},
+				{"pharmacist_question[current_patient]", pharmacist_question.current_patient},
+				{"pharmacist_question[category]", pharmacist_question.category},
+				{"pharmacist_question[question]", pharmacist_question.question}
+			};
 		}
 	}
 }

@@ -48,6 +48,12 @@ namespace RalsaNexBusiness.WebService.DataCreators {
             return new RefillDTO(rxNumber, originStore);
         }
 
+        public string GetPrescriptionsString(RefillRequestData refillRequestData)
+        {
+            var refills = refillRequestData.Prescriptions.Select(x => CreateRefill(x, refillRequestData.Profile.location_id)).ToList();
+            return JSON.Instance.ToJSON(refills);
+        }
+
         public string CreateStringForRetrievalOf(RefillRequestData requestData)
         {
             var profile = requestData.Profile;

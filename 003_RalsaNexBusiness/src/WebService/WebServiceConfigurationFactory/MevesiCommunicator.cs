@@ -1,6 +1,5 @@
 using RalsaNexBusiness.Utils.PrescriptionMatcher;
 
-using RalsaNexBusiness.WebService.Communicators;
 using RalsaNexBusiness.WebService.DataCreators;
 using RalsaNexBusiness.WebService.Services;
 

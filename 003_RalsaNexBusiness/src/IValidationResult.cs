@@ -1,0 +1,6 @@
+namespace RalsaNexBusiness
+{
+    public interface IValidationResult : IBinaryResult
+    {
+    }
+}
