@@ -12,7 +12,7 @@ namespace AldeNix
 		private string companyFileLocation;
 		private IRefillResponseHandler _refillHandler = new DialogRefillResponseHandler(SuccessMessages.Default);
 
-		public string BaseWebServiceUrl { get { return "https://ralsanex.example/"; } }
+		public string BaseWebServiceUrl { get { return Environment.GetEnvironmentVariable("RALSANEX_BASE_URL") ?? "https://ralsanex.example/"; } }
 		public string[] FeedbackEmailRecipients { get { return new string[] { "support@ralsanex.example" }; } }
 
 		public object ActivityArguments { get; set; }

@@ -18,13 +18,10 @@ using RalsaNexBusiness.Database;
 using RalsaNexBusiness.Extensions;
 using RalsaNexBusiness.Preferences;
 using RalsaNexBusiness.Repositories;
-using RalsaNexBusiness.Repositories.Extensions;
 using RalsaNexBusiness.WebService;
 using RalsaNexBusiness.WebService.Services;
 using AldeNix.Core.Filters;
 using AldeNix.Core.Extensions;
-using AldeNix.Core.Models;
-using AldeNix.Core.Services;
 using AldeNix.Core.ViewModels;
 using AldeNix.PocketDeviceIds;
 using AldeNix.PocketHome;
@@ -33,9 +30,7 @@ using AldeNix.PocketTelnevia;
 using AldeNix.PocketMessaging;
 using AldeNix.PocketNewPatient;
 using AldeNix.PocketMessaging.BasicMessages;
-using AldeNix.PocketMessaging.BasicMessages.Repositories;
 using AldeNix.PocketMessaging.GCM;
-using AldeNix.PocketPrescriptions;
 using AldeNix.PocketProfiles;
 using AldeNix.PocketRefills;
 using AldeNix.PocketSettings;
@@ -331,7 +326,7 @@ namespace AldeNix
             // Asks SyncService to run its SYNC_ALL action; the work happens inside the service,
             // not on this startup path.
             var intent = new Android.Content.Intent(this, typeof(SyncService));
-            intent.SetAction("com.pocketrx.sync.SYNC_ALL");
+            intent.SetAction(SyncAction.SYNC_ALL);
             this.StartService(intent);
         }
 

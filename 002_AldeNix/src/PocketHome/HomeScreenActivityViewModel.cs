@@ -4,7 +4,6 @@ using RalsaNexBusiness.Domain;
 using RalsaNexBusiness.Persistence;
 using RalsaNexBusiness.Repositories;
 using AldeNix.Core;
-using AldeNix.Core.Tasks;
 
 namespace AldeNix.PocketHome
 {

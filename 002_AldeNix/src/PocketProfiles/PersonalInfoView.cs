@@ -16,12 +16,12 @@ namespace AldeNix.PocketProfiles {
 
         public PersonalInfoView(Context context, IAttributeSet attrs) : base(context, attrs) {
             this.validatorToViewMap.Add(ProfileValidator.Field.ConfirmPin, FormField.ConfirmPin);
-            this.validatorToViewMap.Add(ProfileValidator.Field.DOB, FormField.DateOfBirth);
+            this.validatorToViewMap.Add(ProfileValidator.Field.DateOfBirth, FormField.DateOfBirth);
             this.validatorToViewMap.Add(ProfileValidator.Field.Email, FormField.Email);
             this.validatorToViewMap.Add(ProfileValidator.Field.FirstName, FormField.FirstName);
             this.validatorToViewMap.Add(ProfileValidator.Field.LastName, FormField.LastName);
-            this.validatorToViewMap.Add(ProfileValidator.Field.PhamacyLocationKey, FormField.Pharmacy);
-            this.validatorToViewMap.Add(ProfileValidator.Field.PrescriptionNumber, FormField.PrescriptionNumber);
+            this.validatorToViewMap.Add(ProfileValidator.Field.LocationId, FormField.Pharmacy);
+            this.validatorToViewMap.Add(ProfileValidator.Field.NeedsProof, FormField.PrescriptionNumber);
             this.validatorToViewMap.Add(ProfileValidator.Field.PhoneNumber, FormField.PhoneNumber);
             this.validatorToViewMap.Add(ProfileValidator.Field.PatientAuthCode, FormField.PatientAuthCode);
             this.validatorToViewMap.Add(ProfileValidator.Field.Pin, FormField.Pin);

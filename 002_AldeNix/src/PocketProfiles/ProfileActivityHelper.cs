@@ -9,7 +9,6 @@ using AldeNix.Core;
 using AldeNix.Core.Bundlers;
 using AldeNix.Core.Filters;
 using AldeNix.Core.ViewMapper;
-using AldeNix.Core.ViewMapper.Validations;
 using AldeNix.PocketLocations;
 using RalsaNexBusiness;
 using RalsaNexBusiness.Extensions;

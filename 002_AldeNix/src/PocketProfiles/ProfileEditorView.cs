@@ -1,7 +1,6 @@
 using Android.Content;
 using Android.Util;
 using Android.Views;
-using TinyMessenger;
 using RalsaNexBusiness;
 using RalsaNexBusiness.Models;
 

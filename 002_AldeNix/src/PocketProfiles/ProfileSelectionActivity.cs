@@ -51,13 +51,13 @@ namespace AldeNix.PocketProfiles
 
         internal void OnProfileDeleteSelected(int indexOfProfileToDelete)
         {
-            managerViewModel.ProfileWasSelected(indexOfProfileToDelete, isDelete: true);
+            SelectOnlyProfileAt(indexOfProfileToDelete);
             managerViewModel.SetUpForRemoval();
         }
 
         internal void OnProfileEditSelected(int indexOfProfileToEdit)
         {
-            managerViewModel.ProfileWasSelected(indexOfProfileToEdit, isDelete: true);
+            SelectOnlyProfileAt(indexOfProfileToEdit);
             managerViewModel.SetupForEditing();
         }
 
@@ -128,10 +128,10 @@ namespace AldeNix.PocketProfiles
                     dialog = new PinValidationDialogHelper(_viewModel.MaxPinLength)
                         .CreateDialog(8,
                             this,
-                            onCorrectPromptedPin: () => OnLoginSuccess(args.GetString("userName")),
-                            onIncorrectPromptedPin: () => OnLoginFailure(args.GetString("userName")),
+                            actionToExecuteIfPinValid: () => OnLoginSuccess(args.GetString("userName")),
+                            actionToExecuteIfPinNotValid: () => OnLoginFailure(args.GetString("userName")),
                             numbersOnlyFilter: _viewModel.NumbersOnlyFilter,
-                            prefillPinValue: args.GetString("pin")
+                            pinToCompareWith: args.GetString("pin")
                         );
                     dialog.Show();
                     break;
@@ -210,12 +210,12 @@ namespace AldeNix.PocketProfiles
         }
         void ShowNoProfileSelectedAlert()
         {
-            ShowDialog(5);
+            ShowDialog(4);
         }
   
         void ShowNoProfileMessage()
         {
-            ShowDialog(4);
+            ShowDialog(5);
         }
   
         void ShowMultipleProfileFoundAlert()

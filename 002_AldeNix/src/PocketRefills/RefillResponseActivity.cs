@@ -14,7 +14,6 @@ using RalsaNexBusiness.WebService.DTOs.Result;
 using AldeNix.Core;
 using AldeNix.Core.Adapters;
 using AldeNix.Core.CustomControls;
-using AldeNix.Core.Navigation;
 using AldeNix.Core.ViewModels;
 using AldeNix.Mixpanel;
 

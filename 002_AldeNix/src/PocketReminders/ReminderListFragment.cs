@@ -6,7 +6,6 @@ using Android.Views;
 using Android.Widget;
 using Android.Graphics;
 using AldeNix.Core.Extensions;
-using AldeNix.Core.DialogFragment;
 using Android.Content;
 using Android.Content.Res;
 using RalsaNexBusiness.Persistence;

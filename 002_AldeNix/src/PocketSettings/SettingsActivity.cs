@@ -123,8 +123,8 @@ namespace AldeNix.PocketSettings
         public void RefreshData()
         {
             var intent = new Intent(this, typeof(SyncService));
-            intent.PutExtra(SyncService.ShowToast, (int)ToastLength.Short);
-            intent.SetAction(SyncService.ActionSyncCompany);
+            intent.PutExtra(SyncExtras.SHOW_TOAST, (int)ToastLength.Short);
+            intent.SetAction(SyncAction.SYNC_COMPANY);
         	StartService(intent);
         }
 

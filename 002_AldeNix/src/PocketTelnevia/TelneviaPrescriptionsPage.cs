@@ -124,7 +124,7 @@ namespace AldeNix.PocketTelnevia
         /// <summary>
         /// A null result from Scan adds nothing and shows no message.
         /// </summary>
-        private void ProcessScannerResult(Result result)
+        private void ProcessScannerResult(ZXing.Result result)
         {
             if (result != null)
             {
@@ -132,7 +132,7 @@ namespace AldeNix.PocketTelnevia
             }
         }
 
-        private void OnScanResult(Result result)
+        private void OnScanResult(ZXing.Result result)
         {
             // Scanned text is first translated by ScanMap into a prescription number. It then
             // takes the same AddRxNumber path as typed input, so the blank and duplicate checks

@@ -7,7 +7,6 @@ using Android.Widget;
 using RalsaNexBusiness.Extensions;
 using RalsaNexBusiness.WebService.DTOs.Response;
 using AldeNix.Core;
-using AldeNix.Core.Navigation;
 
 namespace AldeNix.PocketTelnevia
 {

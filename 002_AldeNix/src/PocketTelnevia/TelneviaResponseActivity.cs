@@ -19,7 +19,6 @@ using RalsaNexBusiness.WebService.DTOs.Response;
 using AldeNix.Core;
 using AldeNix.Core.Adapters;
 using AldeNix.Core.CustomControls;
-using AldeNix.Core.Navigation;
 using AldeNix.PocketRefills;
 
 namespace AldeNix.PocketTelnevia

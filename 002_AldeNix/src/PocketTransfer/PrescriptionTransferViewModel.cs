@@ -15,6 +15,7 @@ namespace AldeNix.PocketTransfer
 {
 	public class PrescriptionTransferViewModel : BaseViewModel
 	{
+		public readonly ILogger _logger;
 		private readonly IUrlHelper _urlHelper;
 		private readonly ICompanyRepository _companyRepo;
 		private readonly IPreferences _preferences;
@@ -30,7 +31,7 @@ namespace AldeNix.PocketTransfer
 
 		public Uri PrescriptionTransferUrl
 		{
-			get { return _urlHelper.GetPrescriptionTransferUrl(); }
+			get { return _urlHelper.GetPrescriptionTransfersUrl(); }
 		}
 
 		public Pharmacy SelectedLocation

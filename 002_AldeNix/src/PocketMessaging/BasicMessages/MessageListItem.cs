@@ -8,7 +8,6 @@ using Android.OS;
 using Android.Widget;
 using Android.Util;
 using AldeNix.Core.Adapters;
-using com.pelmevex.mobile;
 
 namespace AldeNix.PocketMessaging.BasicMessages
 {

@@ -1,0 +1,12 @@
+namespace AldeNix.Properties
+{
+	public class RaygunConfig
+	{
+		const string RaygunReleaseAPIKey = "YOUR_RAYGUN_API_KEY";
+
+		public static string RaygunApiKey()
+		{
+			return RaygunReleaseAPIKey;
+		}
+	}
+}
