@@ -52,6 +52,8 @@ namespace AldeNix
 				case RequestCode.Terms:
 					if (resultCode == Result.Ok)
 						ContinueIntoApplication();
+					else
+						Finish();
 					break;
 				case RequestCode.SelectPreferredLocation:
 					if (resultCode == Result.Ok)
