@@ -51,7 +51,7 @@ namespace AldeNix.PocketLocations
             mixpanelEvent.AddProperty("URL", Pharmacy.website_url);
             MixpanelService.Track(mixpanelEvent, view.Context);
             
-            var url = Android.Net.Uri.Parse(Pharmacy.website_url);
+            var url = Android.Net.Uri.Parse(Pharmacy.website_url.StartsWith("http") ? Pharmacy.website_url : "http://" + Pharmacy.website_url);
             Logger.i.Info("ralsanex", "URL: " + url);
             var urlIntent = new Intent(Intent.ActionView, url);
 

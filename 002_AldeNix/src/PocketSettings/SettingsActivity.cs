@@ -166,7 +166,7 @@ namespace AldeNix.PocketSettings
         }
     }
 
-    [Activity(Label = "RalsaNex - Pharmacy Info", Theme = "@style/CompatTheme", LaunchMode = LaunchMode.SingleInstance, ScreenOrientation = ScreenOrientation.Portrait, ConfigurationChanges = (ConfigChanges.Orientation | ConfigChanges.KeyboardHidden))]
+    [Activity(Label = "RalsaNex - Pharmacy Info", Theme = "@style/CompatTheme", ScreenOrientation = ScreenOrientation.Portrait, ConfigurationChanges = (ConfigChanges.Orientation | ConfigChanges.KeyboardHidden))]
     public class PharmacyInfoActivity : NavDrawerActivity<PharmacyInfoActivityViewModel>
     {
         PhoneStateListener _listener;
