@@ -19,7 +19,7 @@ namespace AldeNix
 
 		private AppConfig()	{ RepeatRewards = new Dictionary<string, string>(); }
 
-		public Uri PushSubscriptionUri { get { return new Uri(String.Format("{0}/{1}", this.BaseWebServiceUrl, "push_subscriber")); } }
+		public Uri PushSubscriptionUri { get { return new Uri(String.Format("{0}{1}", this.BaseWebServiceUrl, "push_subscriber")); } }
 		public bool AllowsCharactersInRxNumber { get { return false; } }
 		public int FIRST_NAME_MAX_LENGTH { get { return 20; } }
 		public int LAST_NAME_MAX_LENGTH { get { return 20; } }

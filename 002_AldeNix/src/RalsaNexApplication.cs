@@ -98,6 +98,8 @@ namespace AldeNix
             // The sync starts before Mixpanel is initialised, so it does not wait for analytics
             // setup.
             InitialSync();
+            SubscribeForPushNotifications();
+            DeviceIdService.Update(this);
 
             MixpanelService.Initialize(this, preferences);
         }

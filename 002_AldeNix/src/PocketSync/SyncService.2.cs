@@ -54,7 +54,7 @@ namespace AldeNix.PocketSync
 			if (CheckVersionAndProceedToPullDetail (version))
 				return DownloadAndUpdateLocationDetails (version);
 			else
-				return SyncResult.NO_SYNC_NEEDED;
+				return version.id == -1 ? SyncResult.SYNC_FAILED : SyncResult.NO_SYNC_NEEDED;
 		}
 
 		private static CompanyVersionDTO GetVersionInfo()
@@ -78,7 +78,7 @@ namespace AldeNix.PocketSync
 			var repo = TinyIoCContainer.Current.Resolve<UpdateCompanyDetailsRepository> ();
 			var service = TinyIoCContainer.Current.Resolve<UpdateCompanyDetailsService> ();
 			var downloadedCompany = service.DownloadDetailsFor (versionInfo.id);
-			var updated = repo.PerformUpdate (downloadedCompany);
+			var updated = downloadedCompany != null && repo.PerformUpdate (downloadedCompany);
 			return updated ? SyncResult.SYNC_SUCCESS : SyncResult.SYNC_FAILED;
 		}
 	}

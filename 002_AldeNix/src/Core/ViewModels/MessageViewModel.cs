@@ -32,6 +32,7 @@ namespace AldeNix.Core.ViewModels
 
 		public void ReplaceMessages(IList<Message> newMessages)
 		{
+			messages = newMessages.ToList ();
 			_sharedPrefs.MessageJson = newMessages.ToJson ();
 		}
 	}
