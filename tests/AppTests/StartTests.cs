@@ -51,7 +51,7 @@ namespace AppTests
             Phone.BootHome();
             AndroidHost.Tap("pocketHomeRefillButton");
             var dialog = AndroidHost.DescribeDialog(AndroidHost.OpenDialog);
-            Assert.Equal(new[] { "Quick Refill", "Scan and Fill", "Refill from a Profile" }, dialog.Items);
+            Assert.Equal(new[] { "Quick Refill", "Scan and Fill", "Refill from a Profile", "Multi-Step Refill" }, dialog.Items);
         }
     }
 }

@@ -25,6 +25,7 @@ using AldeNix.PocketRefills;
 using AldeNix.PocketReminders;
 using AldeNix.PocketSettings;
 using AldeNix.PocketSync;
+using AldeNix.PocketTelnevia;
 using AldeNix.PocketTransfer;
 
 namespace AldeNix.Core
@@ -142,7 +143,7 @@ namespace AldeNix.Core
                     StartActivity(typeof(ProfileSelectionActivity));
                     break;
                 case Resource.Id.nav_cycle_tracker:
-                    StartActivityForResult(TrackerDetailsActivity.CreateIntent(this, DateTime.Today.ToJavaTimeInMillis()), (int)RequestCode.CycleTracker);
+                    StartActivityForResult(TrackerDetailsActivity.CreateIntent(this, DateTime.Today.ToUniversalTime().ToJavaTimeInMillis()), (int)RequestCode.CycleTracker);
                     break;
             }
         }
@@ -191,6 +192,16 @@ namespace AldeNix.Core
             }
             options.Add("Refill from a Profile");
             actions.Add(() => StartActivityForResult(typeof(ProfileSelectionActivity), (int)RequestCode.RefillViaProfile));
+            if (_navigationViewModel.HasTelneviaRefillWorkflow)
+            {
+                options.Add("Multi-Step Refill");
+                actions.Add(() =>
+                {
+                    var intent = new Intent(this, typeof(MultiStepRefillActivity));
+                    intent.BundleSubmissionMethod(SubmissionMethod.QuickRefill);
+                    StartActivity(intent);
+                });
+            }
 
             return new AlertDialog.Builder(this)
                 .SetTitle("Refill")

@@ -7,6 +7,7 @@ namespace AldeNix.PocketTelnevia
     public class TelneviaDemographicsViewModel : IWizardViewModel
     {
         private string _userName;
+        private int _profileId = -1;
 
         public TelneviaDemographicsViewModel()
         {
@@ -27,7 +28,8 @@ namespace AldeNix.PocketTelnevia
                 phoneNumber = PhoneNumber,
                 dateOfBirth = DateOfBirth,
                 email = Email,
-                userName = _userName
+                userName = _userName,
+                profileId = _profileId
             };
         }
 
@@ -40,6 +42,7 @@ namespace AldeNix.PocketTelnevia
             if (profile.dateOfBirth != null)
                 DateOfBirth = profile.dateOfBirth.Value;
             _userName = profile.userName;
+            _profileId = profile.profileId;
         }
     }
 }

@@ -147,6 +147,11 @@ namespace AldeNix.PocketTelnevia
             }
         }
 
+        public override void SendDataToViewModel()
+        {
+            ViewModel.Comment = FindViewById<EditText>(Resource.Id.edit_text_comment).Text;
+        }
+
         private void UpdateAnswer(Question question, string answer)
         {
             // The indexer adds or replaces, so each question id always holds exactly one Answer,

@@ -133,8 +133,8 @@ namespace AldeNix.PocketTelnevia
             List<Prescription> passedPrescriptions = prescriptionsBundler.UnBundle();
             viewModel.AddNewPrescriptions(passedPrescriptions);
 
-            Profile profile = profileBundler.UnBundle();
-            viewModel.AddProfile(profile);
+            // The stored profile's id, kept by the demographics view model; the bundled profile has only the user name.
+            viewModel.AddProfile(DemogaphicsViewModel.BuildPartialProfile());
         }
 
         private void InitializeDeliveryViewModel(TelneviaDeliveryViewModel viewModel)
@@ -187,6 +187,10 @@ namespace AldeNix.PocketTelnevia
 
         private void UpdatePrescriptionHistory()
         {
+            // Only a stored profile keeps a history.
+            if (Profile.profileId == -1)
+                return;
+
             Prescriptions.ForEach(rx =>
             {
                 var refill = _refillRepo.GetRefillWith(rx.rx_number, Profile) ?? new Refill
