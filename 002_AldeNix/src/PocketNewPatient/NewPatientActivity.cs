@@ -235,6 +235,7 @@ namespace AldeNix.PocketNewPatient
 			ResetPharmacy();
 			DateOfBirth = DateTime.Today;
 			DateOfBirthSelected = false;
+			DateButton.Text = DateOfBirthString;
 		}
 
 		private void ResetPharmacy()

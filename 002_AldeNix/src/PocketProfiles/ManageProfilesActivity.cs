@@ -177,7 +177,7 @@ namespace AldeNix.PocketProfiles
 
 				// remove profile
 				_viewModel.ProceedPostValidation(username, 1);
-				DismissDialog (8);
+				RemoveDialog (8);
 			} else { 
 				builder.SetTitle ("Invalid Password");
 				var msg = "The username/password combination did not match.\nYou have " + 

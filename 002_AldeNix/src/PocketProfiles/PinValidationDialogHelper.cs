@@ -22,6 +22,7 @@ namespace AldeNix.PocketProfiles
             Dialog pinDialog = new Dialog(parentActivity);
             pinDialog.RequestWindowFeature((int)WindowFeatures.NoTitle);
             pinDialog.SetContentView(Resource.Layout.dialog_pin);
+            pinDialog.SetCancelable(false);
 
             var btnNo = pinDialog.FindViewById(Resource.Id.btnDialogCancel);
             if (btnNo != null)

@@ -1,7 +1,8 @@
 /*
  * The part of ProfileSelectionActivity that runs the edit and delete icons of each row through a
  * ManageProfilesViewModel: the PIN prompt, the editor, the removal and its messages, as
- * ManageProfilesActivity does with its own view model.
+ * ManageProfilesActivity does with its own view model; and the re-reading of both lists when the screen is back
+ * in front (the manage screen, opened from the screen's manageProfiles button, may have changed them).
  */
 using Android.Widget;
 
@@ -29,6 +30,16 @@ namespace AldeNix.PocketProfiles
         {
             managerViewModel.ProfileViewModels.ForEach(p => p.Selected = false);
             managerViewModel.ProfileWasSelected(index, true);
+        }
+
+        /// <summary>
+        /// Back from the manage screen (or any other), the rows and the manager's profiles are read again, so
+        /// profiles added, changed or removed there are the ones listed and acted on here.
+        /// </summary>
+        protected override void OnRestart()
+        {
+            base.OnRestart();
+            managerViewModel.NewProfileWasAdded();
         }
 
         void RefreshProfileList()

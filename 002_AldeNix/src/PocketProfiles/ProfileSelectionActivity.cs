@@ -39,6 +39,11 @@ namespace AldeNix.PocketProfiles
             {
                 createNewProfile.Click += (s, e) => ShowProfileEditor(string.Empty);
             }
+            var manageProfiles = FindViewById(Resource.Id.manageProfiles);
+            if (manageProfiles != null)
+            {
+                manageProfiles.Click += (s, e) => StartActivity(typeof(ManageProfilesActivity));
+            }
         }
         
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
@@ -189,7 +194,7 @@ namespace AldeNix.PocketProfiles
                 editor.Remove("lockout_" + username);
                 editor.Commit();
                 managerViewModel.ProceedPostValidation(username, 1);
-                DismissDialog(8);
+                RemoveDialog(8);
             }
             else
             {
