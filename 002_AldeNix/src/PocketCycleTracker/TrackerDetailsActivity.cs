@@ -93,6 +93,7 @@ namespace AldeNix.PocketCycleTracker
 					mostRecentCycle = new Cycle { StartTime = time };
 					repo.CycleList().Add(mostRecentCycle);
 				}
+				ShowCycleButtons ();
 			};
 		}
 
@@ -106,7 +107,14 @@ namespace AldeNix.PocketCycleTracker
 			stopButton.Visibility = ShouldShowStopButton () ? ViewStates.Visible : ViewStates.Gone;
 			stopButton.Click += (s, e) => {
 				mostRecentCycle.StopTime = time;
+				ShowCycleButtons ();
 			};
+		}
+
+		private void ShowCycleButtons ()
+		{
+			startButton.Visibility = ShouldShowStartButton () ? ViewStates.Visible : ViewStates.Gone;
+			stopButton.Visibility = ShouldShowStopButton () ? ViewStates.Visible : ViewStates.Gone;
 		}
 
 		private bool ShouldShowStopButton ()

@@ -42,6 +42,7 @@ namespace AldeNix.PocketReminders
 
         void RemoveNotification()
         {
+            ((NotificationManager)GetSystemService(NotificationService)).Cancel(1);
         }
 
         bool HasContent()

@@ -190,8 +190,7 @@ namespace AldeNix.PocketReminders
             reminder.ShouldVibrate = vibrateCheckBox.Checked;
             reminder.NotificationSound = soundCheckBox.Checked ? DEFAULT_NOTIFICATION_SOUND : null;
 
-            // A supply of no doses sets no refill reminder; the doses a day are never below one, as
-            // the refill date is the supply divided by them.
+            // The doses a day are never below one, as the refill date is the supply divided by them.
             reminder.Refill.DosesPerRefill = Math.Max(0, ParseNumber(dosesPerRefillText.Text));
             reminder.Refill.DosesPerDay = Math.Max(1, ParseNumber(dosesPerDayText.Text));
 

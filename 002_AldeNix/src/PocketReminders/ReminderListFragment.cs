@@ -67,7 +67,6 @@ namespace AldeNix.PocketReminders
 
         void Edit(Reminder reminder)
         {
-            context.Save(reminder);
             context.Edit(reminder);
         }
     }

@@ -67,7 +67,7 @@ namespace RalsaNexBusiness.Persistence
 
 		private DateTime CaclulateDosageTime ()
 		{
-			if (Schedule.Count == 0)
+			if (!Schedule.Any (x => x.IsEnabled))
 				return new DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Local);
 
 			Schedule = Schedule.OrderBy (x => (x.Hour * 60) + x.Minute).ToList ();
@@ -82,7 +82,8 @@ namespace RalsaNexBusiness.Persistence
 					return new DateTime (now.Year, now.Month, now.Day, reminder.Hour, reminder.Minute, 0, 0, DateTimeKind.Local);
 				}
 			}
-			var firstReminder = new DateTime (now.Year, now.Month, now.Day, Schedule [0].Hour, Schedule [0].Minute, 0, 0, DateTimeKind.Local).AddDays (1);
+			var firstEnabled = Schedule.First (x => x.IsEnabled);
+			var firstReminder = new DateTime (now.Year, now.Month, now.Day, firstEnabled.Hour, firstEnabled.Minute, 0, 0, DateTimeKind.Local).AddDays (1);
 			return firstReminder;
 		}
 
