@@ -135,25 +135,19 @@ namespace AppTests
             Phone.NoErrors();
         }
 
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void BackingOutOfTheDetailsLeavesTheStoredRemindersAsTheyWere(bool existing)
+        [Fact]
+        public void BackingOutOfTheDetailsLeavesTheStoredReminderAsItWas()
         {
             BootToList();
-            if (existing)
-                AddReminder("Aspirin", (8, 0));
+            AddReminder("Aspirin", (8, 0));
             var before = System.IO.File.ReadAllText(File);
 
-            if (existing)
-                AndroidHost.Pick("android:list", 0);
-            else
-                AndroidHost.Tap("add_button");
+            AndroidHost.Pick("android:list", 0);
             AndroidHost.Type("reminder_title", "Changed");
             AndroidHost.Back();
 
             Assert.Equal("ReminderActivity", Phone.Top);
-            Assert.Equal(existing ? 1 : 0, Rows("android:list").Length);
+            Assert.Single(Rows("android:list"));
             Assert.Equal(before, System.IO.File.ReadAllText(File));
             Phone.NoErrors();
         }

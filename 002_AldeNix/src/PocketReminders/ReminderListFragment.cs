@@ -67,6 +67,7 @@ namespace AldeNix.PocketReminders
 
         void Edit(Reminder reminder)
         {
+            context.Save(reminder);
             context.Edit(reminder);
         }
     }
