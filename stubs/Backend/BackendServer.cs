@@ -229,9 +229,12 @@ public class BackendServer : IDisposable
             if (hit != null) int.TryParse((string)hit["refills_rem"], out left);
             // codes from SubmissionResult.CodeList: R = submitted, NR = no refills left, N = cannot be refilled
             string c = hit == null ? "N" : left > 0 ? "R" : "NR";
+            // a Telnevia pharmacy answers in its own TELNEVIA:: codes
+            string code = (string)pharmacy["type"] != "TelneviaPharmacy" ? c
+                : "TELNEVIA::" + (c == "R" ? "REFILL_AVAILABLE" : c == "NR" ? "SCRIPT_NO_REFILLS" : "NOT_ELIGIBLE");
             results.Add(new JObject
             {
-                ["RxNo"] = rx, ["Code"] = c,
+                ["RxNo"] = rx, ["Code"] = code,
                 ["Desc"] = c == "R" ? "Rx Submitted" : c == "NR" ? "No Refills Left" : "Rx cannot be refilled",
                 ["Message"] = hit == null ? "Rx " + rx + " is not on file" + (string.IsNullOrWhiteSpace(last) ? "" : " for " + last)
                     : hit["name"] + (left > 0 ? ": refill requested at " + pharmacy["display_name"] + ", " + (left - 1) + " refills left after it" : ": no refills left, please call your doctor"),

@@ -206,6 +206,7 @@ namespace AldeNix.PocketRefills
         {
             _fullProfile.location_id = locationId;
             Pharmacy pharm = pharmacyRepo.GetPharmacyFor(locationId);
+            pharmacy = pharm;
             PharmacySet.RaiseIfNotNull(pharm);
         }
 

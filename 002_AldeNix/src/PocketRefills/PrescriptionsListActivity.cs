@@ -49,6 +49,7 @@ namespace AldeNix.PocketRefills
 
                 ShowDialog((int)DialogStates.CannotFillPrescription, args);
             };
+            _viewModel.NothingToRefill += msg => this.MakeToast(msg, false);
 
             _viewModel.FillPrescriptions += CloseScreen;
 
@@ -94,7 +95,7 @@ namespace AldeNix.PocketRefills
                     String message = (args != null) ? args.GetString("msg") : "args are empty";
 
                     cannotFillBuilder
-                        .SetPositiveButton("Ok", (s, e) =>  {  })
+                        .SetPositiveButton("Ok", (s, e) =>  { RemoveDialog(id); })
                         .SetMessage(message)
                         .SetCancelable(false);
                     

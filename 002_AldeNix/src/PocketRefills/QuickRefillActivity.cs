@@ -155,7 +155,7 @@ namespace AldeNix.PocketRefills
 
         private void SetupPrescriptionsButton()
         {
-            _mapBuilder.AddButton(Resource.Id.qrButtonManagePrescription,() => _viewModel.RxButtonText);
+            _mapBuilder.AddButton(_view.GetFieldView<Button>(PersonalInfoView.FormField.ManagePrescription).Id,() => _viewModel.RxButtonText);
 
             var managePrescriptionButton = _view.GetFieldView<Button>(PersonalInfoView.FormField.ManagePrescription);
             managePrescriptionButton.Click += (s, e) => ManagePrescriptionsClicked();
