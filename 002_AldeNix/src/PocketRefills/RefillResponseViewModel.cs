@@ -16,7 +16,7 @@ namespace AldeNix.PocketRefills
     public class RefillResponseViewModel : BaseViewModel
     {
         private readonly IAppConfig _appConfig;
-        private readonly Dictionary<string, List<PrescriptionResponseDTO>> _refillResults;
+        protected readonly Dictionary<string, List<PrescriptionResponseDTO>> _refillResults;
 
         public RefillResponseViewModel(IAppConfig appConfig)
         {
