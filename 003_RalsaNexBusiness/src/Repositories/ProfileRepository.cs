@@ -69,9 +69,11 @@ namespace RalsaNexBusiness.Repositories
         {
             if (profile == null)
                 return new ValidationResult(false, "profile passed in was null");
-            var userNameQuery = _connection.Query<RalsaNexBusiness.Domain.Profile>("select * from Profiles where userName = ?", profile.userName ?? string.Empty);
+            var userNameQuery = _connection.Query<RalsaNexBusiness.Domain.Profile>("select * from Profiles where profileId = ?", profile.profileId);
             var isUpdate = false;
             if (userNameQuery.Count > 0)
+                isUpdate = true;
+            else if (_connection.Query<RalsaNexBusiness.Domain.Profile>("select * from Profiles where userName = ?", profile.userName ?? string.Empty).Count > 0)
                 isUpdate = true;
             if (isUpdate && profile.profileId == -1)
                 return new ValidationResult(false, "userName has been taken. Choose another.");
