@@ -34,6 +34,11 @@ namespace AldeNix.PocketTransfer
 			get { return _urlHelper.GetPrescriptionTransfersUrl(); }
 		}
 
+		public Uri PrescriptionTransfersUrl
+		{
+			get { return PrescriptionTransferUrl; }
+		}
+
 		public Pharmacy SelectedLocation
 		{
 			get
