@@ -23,9 +23,9 @@ namespace Device;
 public static class Program
 {
     const string Help = @"commands:
-  tap ID                      tap a view, a menu or drawer item (ID without '#')
+  tap ID [N]                  tap a view, a menu or drawer item (ID without '#'); N: the view in list row [N]
   type ID TEXT                type TEXT into a field (replaces its text)
-  check ID                    toggle a check box / switch / radio button
+  check ID [N]                toggle a check box / switch / radio button (N: in list row [N])
   pick ID N                   select spinner item N, or click list row N
   dialog positive|negative|neutral|N   press a dialog button, or its item N
   dialog date YYYY-MM-DD      set the dialog's date picker (and confirm)
@@ -95,9 +95,9 @@ public static class Program
         string Rest(int words) => RestOf(line, words);
         switch (cmd)
         {
-            case "tap": AndroidHost.Tap(Arg(1, "ID")); return true;
+            case "tap": AndroidHost.Tap(Arg(1, "ID"), w.Length > 2 ? Num(2) : -1); return true;
             case "type": Arg(1, "ID"); AndroidHost.Type(w[1].TrimStart('#'), Rest(2)); return true;
-            case "check": AndroidHost.Check(Arg(1, "ID")); return true;
+            case "check": AndroidHost.Check(Arg(1, "ID"), w.Length > 2 ? Num(2) : -1); return true;
             case "pick": AndroidHost.Pick(Arg(1, "ID"), Num(2)); return true;
             case "back":
                 // The camera's screen is on top while a scan is open: back closes it.

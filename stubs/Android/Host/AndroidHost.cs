@@ -19,9 +19,9 @@
 //   DropDownRows(spinner), TextOf(view), Describe(view), MenuItems(), Screen() (the screen as text, plus the toasts, new
 //   notifications, started outside intents and errors since the last call), TakeToasts(), TakeExternalIntents(),
 //   DescribeIntent(intent), Notifications, Alarms, LogEntries, TakeErrors(), LogWriter (echo of the log).
-// Actions: Tap(idName | view) (a view's click, else its list row's item click; a menu item id of a NavigationView; a
-//   SwipeRefreshLayout refreshes), Type(idName, text) (replaces the text, char by char through the input filters),
-//   Check(idName), Pick(idName, n) (spinner selection / list row n, headers counted), DialogButton("positive"|"negative"|
+// Actions: Tap(idName [, row] | view) (a view's click, else its list row's item click; a menu item id of a NavigationView; a
+//   SwipeRefreshLayout refreshes; with row N, the view in row N of the list that holds it), Type(idName, text) (replaces the
+//   text, char by char through the input filters), Check(idName [, row]), Pick(idName, n) (spinner selection / list row n, headers counted), DialogButton("positive"|"negative"|
 //   "neutral"), DialogItem(n), DialogDate(y, m 1-12, d) / DialogTime(h, m) (set the picker; a picker dialog, or an alert
 //   whose view is the picker, is then confirmed), Back() (dialog, then open drawer, then OnBackPressed), FireAlarm(n),
 //   OpenNotification(n) (indexes as in Alarms / Notifications), SendBroadcast(action | intent), FollowLink(webViewId, url).
@@ -253,16 +253,26 @@ public static class AndroidHost
 
     /// <summary>The view with this id on the screen: in the open dialog if there is one (dialogs are modal), else in the top activity.</summary>
     public static View FindView(string idName) => RunOnUi(() => FindViewCore(idName, true));
-    static View FindViewCore(string idName, bool required)
+    static View FindViewCore(string idName, bool required, int row = -1)
     {
         int id = IdOf(idName);
         if (id == 0) { if (required) throw new HostException("no view id named '" + idName + "'"); return null; }
         RenderAll();
-        var all = Roots().SelectMany(r => r.Walk()).Where(v => v.Id == id).ToList();
+        var all = Roots().SelectMany(r => r.Walk()).Where(v => v.Id == id && (row < 0 || RowIndex(v) == row)).ToList();
+        if (row >= 0 && all.Count == 0) throw new HostException("no row " + row + " of a list holds #" + idName);
         var v = all.FirstOrDefault(IsShown) ?? all.FirstOrDefault();
         if (v == null && required)
             throw new HostException(OpenDialog != null && TopActivity?.ContentFrame.FindViewById(id) != null ? "a dialog is open: answer it first" : "no view #" + idName + " on the screen");
         return v;
+    }
+
+    /// <summary>The row (as Screen prints it, [N]) of the list that holds the view; -1 outside a list.</summary>
+    static int RowIndex(View v)
+    {
+        for (var u = v; u.ParentGroup != null; u = u.ParentGroup)
+            if (u.ParentGroup is AdapterView av && !(av is Spinner))
+                return Enumerable.Range(0, av.ChildCount).FirstOrDefault(k => av.GetChildAt(k) == u, -1);
+        return -1;
     }
 
     public static IEnumerable<View> Walk(View root) => root?.Walk() ?? Enumerable.Empty<View>();
@@ -318,7 +328,9 @@ public static class AndroidHost
     static string RowText(View row)
     {
         if (!(row is ViewGroup)) return Quote(row);
-        var parts = row.Walk().Where(v => !(v is ViewGroup) && IsVisibleIn(v, row)).Select(Quote).Where(s => s != null).ToList();
+        // A row's views that can be tapped or checked show their ids, for tap ID N / check ID N.
+        var parts = row.Walk().Where(v => !(v is ViewGroup) && IsVisibleIn(v, row))
+            .Select(v => (v.Clickable || v is ICheckable) && IdName(v.Id) is string n ? ("#" + n + " " + Quote(v)).TrimEnd() : Quote(v)).Where(s => s != null).ToList();
         return parts.Count == 0 ? "(empty row)" : string.Join(" | ", parts);
     }
     static bool IsVisibleIn(View v, View root) { for (var u = v; u != null && u != root; u = u.ParentGroup) if (u.Visibility != ViewStates.Visible) return false; return true; }
@@ -427,9 +439,10 @@ public static class AndroidHost
     }
 
     // ---------------- actions ----------------
-    public static void Tap(string idName) => Act(() =>
+    /// <summary>Taps the view with this id; with a row number, the one in that row of the list that holds it.</summary>
+    public static void Tap(string idName, int row = -1) => Act(() =>
     {
-        var v = FindViewCore(idName, false);
+        var v = FindViewCore(idName, false, row);
         if (v != null) { TapCore(v); return; }
         int id = IdOf(idName);
         if (id != 0 && OpenDialog == null)
@@ -484,9 +497,9 @@ public static class AndroidHost
         foreach (var c in text ?? "") et.Replace(et.Text.Length, et.Text.Length, c.ToString(), true);
     });
 
-    public static void Check(string idName) => Act(() =>
+    public static void Check(string idName, int row = -1) => Act(() =>
     {
-        var v = FindViewCore(idName, true);
+        var v = FindViewCore(idName, true, row);
         Usable(v);
         if (v is CompoundButton cb) { cb.PerformClick(); return; }
         if (!(v is ICheckable c)) throw new HostException(Label(v) + " cannot be checked");
