@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Android.Content;
 using Android.Host;
 using Android.Widget;
-using AldeNix.Core.Extensions;
 using AldeNix.PocketTelnevia;
-using RalsaNexBusiness.Domain;
 using Xunit;
 using ZXing.Mobile;
 
@@ -15,11 +12,17 @@ namespace AppTests
     /// <summary>The multi-step delivery refill (Telnevia wizard), from the refill chooser to its results.</summary>
     public class MultiStepRefillTests
     {
-        static void OpenFromChooser()
+        static void OpenFromChooser(string item = "Multi-Step Refill")
         {
             AndroidHost.Tap("pocketHomeRefillButton");
             var items = AndroidHost.DescribeDialog(AndroidHost.OpenDialog).Items.ToList();
-            AndroidHost.DialogItem(items.IndexOf("Multi-Step Refill"));
+            AndroidHost.DialogItem(items.IndexOf(item));
+            if (item == "Refill from a Profile")
+            {
+                AndroidHost.Pick("listview", 0);
+                AndroidHost.Type("txtPINCheck", "1234");
+                AndroidHost.Tap("btnDialogOk");
+            }
             Assert.Equal("MultiStepRefillActivity", Phone.Top);
         }
 
@@ -170,39 +173,27 @@ namespace AppTests
             AndroidHost.Tap("btnDateOfBirth");
             AndroidHost.DialogDate(1990, 12, 31);
             foreach (var (id, text) in new[] { ("txtUsername", "ana"), ("txtPin", "1234"), ("txtConfirmPin", "1234"), ("txtFirstName", "Ana Maria"),
-                         ("txtLastName", "De Leon"), ("txtPhoneNumber", "5551110003"), ("txtEmailAddress", "ana@example.com") })
+                         ("txtLastName", "De Leon"), ("txtPhoneNumber", "5551110003"), ("txtEmailAddress", "ana+rx@example.com") })
                 AndroidHost.Type(id, text);
             AndroidHost.Tap("btnSave");
             AndroidHost.DialogButton("positive");
+            AndroidHost.Back();
 
-            StartWithProfile("ana");
+            OpenFromChooser("Refill from a Profile");
             Assert.Equal("De Leon", Phone.Text("edit_text_last_name"));
-            Assert.Equal("ana@example.com", Phone.Text("edit_text_email"));
+            Assert.Equal("ana+rx@example.com", Phone.Text("edit_text_email"));
             Assert.Equal(new DateTime(1990, 12, 31).ToShortDateString(), Phone.Text("edit_text_dob"));
             AndroidHost.Tap("button_next");
             Submit("3000001");
+            Assert.Contains("&email=ana%2Brx%40example.com", FillRequests().Last());
             AndroidHost.DialogButton("positive");
 
-            StartWithProfile("ana");
+            OpenFromChooser("Refill from a Profile");
             AndroidHost.Tap("button_next");
             var rows = ListRows("list_prescriptions");
             Assert.Equal("Prescription history", rows[1]);
             Assert.StartsWith("3000001 | Last submitted", rows[2]);
             Phone.NoErrors();
-        }
-
-        /// <summary>The wizard with a signed-in profile's user name, as a refill from a profile hands it on (IntentEx.BundleRefillData).</summary>
-        static void StartWithProfile(string userName)
-        {
-            AndroidHost.RunOnUi(() =>
-            {
-                var top = AndroidHost.TopActivity;
-                var intent = new Intent(top, typeof(MultiStepRefillActivity));
-                intent.BundleRefillData(userName, new List<Prescription>(), SubmissionMethod.ViaProfile);
-                top.StartActivity(intent);
-            });
-            AndroidHost.WaitIdle();
-            Assert.Equal("MultiStepRefillActivity", Phone.Top);
         }
     }
 }

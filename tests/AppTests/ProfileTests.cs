@@ -206,6 +206,12 @@ namespace AppTests
             Assert.Contains("rxnumber=" + rx, asked.Body);
             Assert.Equal(message, Message);
             AndroidHost.DialogButton("positive");
+            if (rx == "1000009")
+            {
+                // saved anyway: the save's own dialog closes the editor
+                Assert.Equal("Profile Saved", Message);
+                AndroidHost.DialogButton("positive");
+            }
             Assert.Equal("ProfileSelectionActivity", Phone.Top);
             var stored = Profiles.GetProfileFor("jane");
             Assert.Equal("002", stored.location_id);
@@ -224,6 +230,28 @@ namespace AppTests
             Assert.Equal("userName has been taken. Choose another.", Message);
             Assert.Equal("1234", Profiles.GetProfileFor("jane").pin);
             Assert.Single(Profiles.GetAllProfiles());
+
+            // At a lookup pharmacy: a patient not found, then an unconfirmed lookup saved anyway under the taken name;
+            // each failure shows its own message and the form stays open.
+            AndroidHost.DialogButton("positive");
+            AndroidHost.Tap("btnPharmacy");
+            AndroidHost.Pick("lstLocations", 1);
+            AndroidHost.Tap("btnDateOfBirth");
+            AndroidHost.DialogDate(1980, 2, 3);
+            AndroidHost.Type("txtPrescriptionNumber", "1000009");
+            AndroidHost.Type("txtLastName", "Roe");
+            AndroidHost.Tap("btnSave");
+            Assert.Equal("No patient with these details was found at the pharmacy", Message);
+            AndroidHost.DialogButton("positive");
+            AndroidHost.Type("txtLastName", "Doe");
+            AndroidHost.Tap("btnSave");
+            Assert.Equal("The pharmacy could not confirm these details", Message);
+            AndroidHost.DialogButton("positive");
+            Assert.Equal("userName has been taken. Choose another.", Message);
+            AndroidHost.DialogButton("positive");
+            Assert.Equal("EditProfileActivity", Phone.Top);
+            Assert.Equal("1234", Profiles.GetProfileFor("jane").pin);
+            Phone.NoErrors();
         }
 
         static void FillNewPatient(string phone)

@@ -103,6 +103,7 @@ namespace BusinessTests
         {
             var data = Request("001", Patient("Ana Maria", "De Leon", new DateTime(1990, 12, 31), "001"), "1234567", "7654321");
             data.Method = SubmissionMethod.QuickRefill;
+            data.Profile.email = " ana+rx@example.com ";
 
             var result = _backend.Configuration.GetCommunicatorFor(PharmacyType.NO_BACKEND).Service.ValidateAndSubmitRefillRequest(data);
 
@@ -110,7 +111,7 @@ namespace BusinessTests
             Assert.True(result.SingleResult);
             Assert.Equal("Refill submitted", result.SingleResultMessage);
             Assert.Contains("refills[]=1234567&refills[]=7654321&company_name=DemoCo&location_id=001&first_name=Ana+Maria&last_name=De+Leon"
-                + "&phone_number=5551110002&pickup_type=Pickup&comment=after+5+pm&device=Android&method=QuickRefill&dob=1990-12-31T00:00:00",
+                + "&phone_number=5551110002&pickup_type=Pickup&comment=after+5+pm&device=Android&method=QuickRefill&dob=1990-12-31T00:00:00&email=ana%2Brx%40example.com",
                 BodiesSentTo("/fill_request/?"));
         }
 
@@ -145,9 +146,11 @@ namespace BusinessTests
             Assert.Equal(new[] { true, false, false }, retrieved.RefillRequestData.Prescriptions.Select(p => p.IsFillable));
             Assert.Equal("42", ((Dictionary<string, object>)JSON.Instance.Parse(jane.optional_json))["patient_record_number"]);
 
+            jane.email = "jane+rx@example.com";
             var submitted = service.ValidateAndSubmitRefillRequest(Request("002", jane, "1000001"));
             Assert.True(submitted.AllSucceeded, submitted.SingleResultMessage);
             Assert.Equal("Refill Submitted", submitted.SingleResultMessage);
+            Assert.Contains("&email=jane%2Brx%40example.com", BodiesSentTo("/fill_request/?").Last());
         }
 
         [Theory]

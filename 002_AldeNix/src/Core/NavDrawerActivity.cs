@@ -9,6 +9,7 @@ using Android.Views;
 using Android.Widget;
 using RalsaNexBusiness.Domain;
 using RalsaNexBusiness.Extensions;
+using RalsaNexBusiness.Repositories;
 using RalsaNexBusiness.WebService;
 using AldeNix.Core.Bundlers;
 using AldeNix.Core.Extensions;
@@ -242,8 +243,8 @@ namespace AldeNix.Core
         }
 
         /// <summary>
-        /// After a profile was chosen: a pharmacy that keeps the patient's prescriptions lists them first; any other
-        /// pharmacy gets the quick refill form filled from the profile.
+        /// After a profile was chosen: a pharmacy that keeps the patient's prescriptions lists them first; a multi-step
+        /// pharmacy (when the company has that workflow) gets the wizard, any other the quick refill form, filled from the profile.
         /// </summary>
         void RefillWithProfile(Intent data)
         {
@@ -259,7 +260,9 @@ namespace AldeNix.Core
                 return;
             }
 
-            intent = new Intent(this, typeof(QuickRefillActivity));
+            var pharmacy = TinyIoCContainer.Current.Resolve<PharmacyRepository>().GetPharmacyFor(_navigationViewModel.SelectedProfile.location_id);
+            bool multiStep = _navigationViewModel.HasTelneviaRefillWorkflow && pharmacy != null && pharmacy.type == PharmacyType.TELNEVIA;
+            intent = new Intent(this, multiStep ? typeof(MultiStepRefillActivity) : typeof(QuickRefillActivity));
             intent.BundleRefillData(profile.userName, new PrescriptionsBundler(data).UnBundle(), new MethodBundler(data).UnBundle());
             StartActivity(intent);
         }

@@ -87,6 +87,8 @@ namespace AldeNix.PocketProfiles
             {
                 var b = new Bundle();
                 b.PutString("msg", message);
+                RemoveDialog(12);
+                RemoveDialog(13);
                 ShowDialog(saved ? 13 : 12, b);
             };
             _viewModel.RetrieveProfile += RetrieveProfile;
@@ -201,7 +203,6 @@ namespace AldeNix.PocketProfiles
                     builder.SetPositiveButton("Ok", (s, e) =>
                     {
                         _viewModel.SaveToDatabase();
-                        ProfileSavedHandler();
                     });
                     msg = args.GetString("msg");
                     builder.SetMessage(msg);

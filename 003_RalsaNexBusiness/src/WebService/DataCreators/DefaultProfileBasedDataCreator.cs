@@ -57,7 +57,7 @@ namespace RalsaNexBusiness.WebService.DataCreators
             }
             if (!string.IsNullOrWhiteSpace(profile.email))
             {
-                ret += string.Format("&email={0}", profile.email.Trim());
+                ret += string.Format("&email={0}", _httpUtility.UrlEncode(profile.email.Trim()));
             }
             return ret + AdditionalSubmissionParameters(GetOptionalValues(profile.optional_json));
         }

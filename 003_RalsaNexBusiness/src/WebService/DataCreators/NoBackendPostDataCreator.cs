@@ -59,11 +59,10 @@ namespace RalsaNexBusiness.WebService.DataCreators
             {
                 ret += string.Format("&dob={0}", profile.dateOfBirth.Value.ToString("s"));
             }
-            // Sent only when the email has text other than spaces. It is trimmed but not
-            // URL-encoded.
+            // Sent only when the email has text other than spaces, trimmed and URL-encoded.
             if (!string.IsNullOrWhiteSpace(refillRequestData.Profile.email))
             {
-                ret += string.Format("&email={0}", profile.email.Trim());
+                ret += string.Format("&email={0}", _httpUtility.UrlEncode(profile.email.Trim()));
             }
             return ret;
         }
