@@ -9,7 +9,6 @@ using Android.Views;
 using Android.Widget;
 using RalsaNexBusiness.Domain;
 using RalsaNexBusiness.Extensions;
-using RalsaNexBusiness.Repositories;
 using RalsaNexBusiness.WebService;
 using AldeNix.Core.Bundlers;
 using AldeNix.Core.Extensions;
@@ -260,9 +259,7 @@ namespace AldeNix.Core
                 return;
             }
 
-            var pharmacy = TinyIoCContainer.Current.Resolve<PharmacyRepository>().GetPharmacyFor(_navigationViewModel.SelectedProfile.location_id);
-            bool multiStep = _navigationViewModel.HasTelneviaRefillWorkflow && pharmacy != null && pharmacy.type == PharmacyType.TELNEVIA;
-            intent = new Intent(this, multiStep ? typeof(MultiStepRefillActivity) : typeof(QuickRefillActivity));
+            intent = new Intent(this, _navigationViewModel.DoesProfileTakeTheMultiStepRefill ? typeof(MultiStepRefillActivity) : typeof(QuickRefillActivity));
             intent.BundleRefillData(profile.userName, new PrescriptionsBundler(data).UnBundle(), new MethodBundler(data).UnBundle());
             StartActivity(intent);
         }

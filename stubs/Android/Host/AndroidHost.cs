@@ -270,8 +270,7 @@ public static class AndroidHost
     static int RowIndex(View v)
     {
         for (var u = v; u.ParentGroup != null; u = u.ParentGroup)
-            if (u.ParentGroup is AdapterView av && !(av is Spinner))
-                return Enumerable.Range(0, av.ChildCount).FirstOrDefault(k => av.GetChildAt(k) == u, -1);
+            if (u.ParentGroup is AdapterView av && !(av is Spinner)) return av.IndexOfChild(u);
         return -1;
     }
 

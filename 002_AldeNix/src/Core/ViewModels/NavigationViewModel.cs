@@ -5,6 +5,7 @@ using RalsaNexBusiness.Domain;
 using RalsaNexBusiness.Persistence;
 using RalsaNexBusiness.Preferences;
 using RalsaNexBusiness.Repositories;
+using RalsaNexBusiness.WebService;
 using AldeNix.Core.Filters;
 using RalsaNexBusiness.Extensions;
 
@@ -69,6 +70,18 @@ namespace AldeNix.Core.ViewModels
                 {
                     return false;
                 }
+            }
+        }
+
+        /// <summary>
+        /// The company has the multi-step refill and the selected profile's pharmacy is of the multi-step type.
+        /// </summary>
+        public bool DoesProfileTakeTheMultiStepRefill
+        {
+            get
+            {
+                var profilePharmacy = selectedProfile == null ? null : pharmacyRepo.GetPharmacyFor(selectedProfile.location_id);
+                return HasTelneviaRefillWorkflow && profilePharmacy != null && profilePharmacy.type == PharmacyType.TELNEVIA;
             }
         }
 
