@@ -149,6 +149,7 @@ namespace AppTests
             var body = JObject.Parse(post.Body);
             Assert.Equal("DemoCo", (string)body["company_name"]);
             Assert.Equal("gcm", (string)body["protocol"]);
+            Assert.True(GCMRegistrar.IsRegisteredOnServer(AndroidHost.Application));
 
             AndroidHost.Tap("navBarSettings");
             GCMRegistrar.DeliverMessage(null, new Dictionary<string, string> { ["some_data"] = "hello" });
@@ -198,6 +199,7 @@ namespace AppTests
                 Assert.DoesNotContain("(refreshing)", AndroidHost.Describe(AndroidHost.FindView("message_list_refresher")));
                 Assert.Empty(Subjects());
                 Assert.Single(SyncAlarms());
+                Assert.False(GCMRegistrar.IsRegisteredOnServer(AndroidHost.Application));
                 Phone.NoErrors();
             }
             finally

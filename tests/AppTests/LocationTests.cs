@@ -179,6 +179,23 @@ namespace AppTests
         }
 
         [Fact]
+        public void APharmacyWithNoStoredHoursIsListedWithoutThemAndOpensItsInfo()
+        {
+            Phone.BootHome();
+            var file = Path.Combine(AndroidHost.DataDir, "company.json");
+            var company = JObject.Parse(File.ReadAllText(file));
+            company["pharmacies"][1]["store_hours"] = new JArray();
+            File.WriteAllText(file, company.ToString());
+            Phone.Boot(fresh: false);
+            AndroidHost.Tap("pocketHomeShowLocationsButton");
+            Assert.Equal("Today's Hours: ", Texts(Rows("lstLocations")[1])[1]);
+            AndroidHost.Pick("lstLocations", 1);
+            Assert.Equal("Demo Pharmacy Oak Avenue", Phone.Text("Name"));
+            Assert.Empty(Rows("StoreHoursList"));
+            Phone.NoErrors();
+        }
+
+        [Fact]
         public void ASecondPharmacyOpenedWhileTheFirstIsStillOpenShowsItsOwnInfo()
         {
             Phone.BootHome();

@@ -159,6 +159,7 @@ namespace AppTests
             AddReminder("Aspirin", (8, 0));
             AddReminder("Ibuprofen", (9, 0));
             var keep = Stored()[1].GetProperty("Id").GetString();
+            var gone = Stored()[0].GetProperty("Id").GetString();
 
             AndroidHost.Pick("android:list", 0);
             AndroidHost.Tap("delete_button");
@@ -168,6 +169,15 @@ namespace AppTests
             Assert.Equal("Ibuprofen", Assert.Single(Rows("android:list"))[0]);
             Assert.Equal(keep, Assert.Single(Stored()).GetProperty("Id").GetString());
             Assert.All(ReminderAlarms(), a => Assert.Contains(keep, a));
+            Assert.Equal(2, ReminderAlarms().Length);
+
+            // An alarm of the deleted reminder already on its way brings nothing and sets nothing.
+            var late = new Android.Content.Intent(AndroidHost.Application, typeof(AldeNix.PocketReminders.ReminderReceiver));
+            late.SetAction(Dose);
+            late.SetType(gone);
+            AndroidHost.SendBroadcast(late);
+            AndroidHost.WaitIdle();
+            Assert.Empty(AndroidHost.Notifications);
             Assert.Equal(2, ReminderAlarms().Length);
             Phone.NoErrors();
         }

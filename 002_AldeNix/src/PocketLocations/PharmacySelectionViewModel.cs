@@ -51,7 +51,7 @@ namespace AldeNix.PocketLocations
 		public string GetTodaysHoursFor(string locationId)
 		{
 			var hoursList = _storeHoursRepo.GetStoreHoursFor (locationId);
-			return hoursList.Where (x => x.day_of_week.Equals((int)DateTime.Now.DayOfWeek % 7)).First ().open_between;
+			return hoursList.Where (x => x.day_of_week.Equals((int)DateTime.Now.DayOfWeek % 7)).Select (x => x.open_between).FirstOrDefault ();
 		}
 
 		public List<Pharmacy > GetFilteredPharmacies(string text)

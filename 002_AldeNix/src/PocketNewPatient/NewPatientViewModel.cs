@@ -61,7 +61,7 @@ namespace AldeNix.PocketNewPatient
 
 		public async Task<HttpResponseMessage> Submit(NewPatientData data)
 		{
-			var client = new HttpClient();
+			using var client = new HttpClient();
 
 			var serializedData = JsonConvert.SerializeObject(data);
 			HttpContent content = new StringContent(serializedData, Encoding.UTF8, "application/json");

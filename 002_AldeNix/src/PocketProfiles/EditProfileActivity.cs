@@ -158,6 +158,7 @@ namespace AldeNix.PocketProfiles
             {
                 RemoveDialog(12);
                 RemoveDialog(13);
+                RemoveDialog(14);
                 _progressDialog.Dismiss();
 
                 if (!result.Result)

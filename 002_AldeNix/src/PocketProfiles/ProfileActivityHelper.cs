@@ -210,7 +210,7 @@ namespace AldeNix.PocketProfiles
                 () => _viewModel.ProfileVM.Pharmacy.needs_profile_patient_auth_code,
                 "Required");
 
-            txtPatientAuthCode.InputType = InputTypes.TextVariationPostalAddress;
+            txtPatientAuthCode.InputType = InputTypes.ClassText | InputTypes.TextVariationPostalAddress;
             txtPatientAuthCode.SetFilters(new IInputFilter[] { new InputFilterLengthFilter(_appConfig.PATIENT_AUTH_MAX_LENGTH) });
         }
 

@@ -147,7 +147,7 @@ namespace AldeNix.PocketRefills
 
             _selectedDeliveryOption = IsPickupTheOnlyDeliveryOption ? DeliveryOptions.Pickup : DeliveryOptions.NotSet;
             var defaultDeliveryOption = _preferences.getDefaultDeliveryOption();
-            if (!String.IsNullOrWhiteSpace(defaultDeliveryOption))
+            if (!String.IsNullOrWhiteSpace(defaultDeliveryOption) && _deliveryOptionList.Contains(DeliveryOptions.GetDeliveryOptionFor(defaultDeliveryOption)))
             {
                 _selectedDeliveryOption = DeliveryOptions.GetDeliveryOptionFor(defaultDeliveryOption);
             }

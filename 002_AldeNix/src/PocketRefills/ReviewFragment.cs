@@ -264,9 +264,9 @@ namespace AldeNix.PocketRefills
                 result = webServiceConfiguration.GetCommunicatorFor(pharmacy.type)
                     .Service.ValidateAndSubmitRefillRequest(requestData);
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                // no-op
+                Logger.i.Error("ralsanex", "SubmitRefillRequest error : {0} {1}", e.Message, e.StackTrace);
             }
             return result;
         }

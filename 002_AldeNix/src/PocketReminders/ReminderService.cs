@@ -24,7 +24,8 @@ namespace AldeNix.PocketReminders
         protected override void OnHandleIntent(Intent intent) {
             var reminder = GetReminder(intent);
             PostNotification(reminder, intent.Action);
-            ScheduleNextAlarm(reminder);
+            if (reminder != null)
+                ScheduleNextAlarm(reminder);
         }
 
         Reminder GetReminder(Intent intent)

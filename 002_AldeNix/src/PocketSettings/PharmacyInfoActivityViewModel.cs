@@ -41,6 +41,8 @@ namespace AldeNix.PocketSettings
             var ordered = hours.Select(x => new StoreHours { day_of_week = x.day_of_week, open_between = x.open_between })
                             .OrderBy(x => x.day_of_week)
                             .ToList();
+            if (ordered.Count == 0)
+                return result;
 
             var firstStoreHour = ordered[0];
             ordered.Remove(firstStoreHour);

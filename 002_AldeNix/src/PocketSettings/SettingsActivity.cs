@@ -55,6 +55,12 @@ namespace AldeNix.PocketSettings
 
             SetContentView(new SettingsView(this,null));
 
+            _viewModel.ToggleNotifications -= ToggleNotifications;
+            _viewModel.ShowAboutScreen -= ShowAboutScreen;
+            _viewModel.ShowTermsScreen -= ShowTermsScreen;
+            _viewModel.ShowPrivacyScreen -= ShowPrivacyScreen;
+            _viewModel.ShowPharmacyInfoScreen -= ShowPharmacyInfoScreen;
+            _viewModel.ShowFeedbackScreen -= ShowFeedbackScreen;
             _viewModel.ToggleNotifications += ToggleNotifications;
             _viewModel.ShowAboutScreen += ShowAboutScreen;
             _viewModel.ShowTermsScreen += ShowTermsScreen;

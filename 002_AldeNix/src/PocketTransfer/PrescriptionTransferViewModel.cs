@@ -74,7 +74,7 @@ namespace AldeNix.PocketTransfer
 
 		public async Task<HttpResponseMessage> Submit(PrescriptionTransferData data)
 		{
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var serializedData = JsonConvert.SerializeObject(data);
 			HttpContent content = new StringContent(serializedData, Encoding.UTF8, "application/json");		
 			var url = PrescriptionTransferUrl.ToString();

@@ -61,6 +61,24 @@ namespace AldeNix.Core.Adapters
             return position;
         }
 
+        public override int ViewTypeCount
+        {
+            get { return System.Math.Max(1, _adapters.Sum(a => a.ViewTypeCount)); }
+        }
+
+        public override int GetItemViewType(int position)
+        {
+			var offset = 0;
+			foreach (var adapter in _adapters)
+			{
+				if (position < adapter.Count)
+					return offset + adapter.GetItemViewType(position);
+				position -= adapter.Count;
+				offset += adapter.ViewTypeCount;
+			}
+			return 0;
+        }
+
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
 			return Get<View>(position, convertView, parent, (p, c, v, i) => i.GetView(p, c, v));

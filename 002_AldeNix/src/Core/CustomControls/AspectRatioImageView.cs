@@ -86,10 +86,12 @@ namespace AldeNix.Core.CustomControls
                 case MEASUREMENT_WIDTH:
                     var measuredWidth = MeasuredWidth;
                     var measuredHeight = (int)(measuredWidth*AspectRatio);
+                    SetMeasuredDimension(measuredWidth, measuredHeight);
                     break;
                 case MEASUREMENT_HEIGHT:
                     measuredHeight = MeasuredHeight;
                     measuredWidth = (int)(measuredHeight*AspectRatio);
+                    SetMeasuredDimension(measuredWidth, measuredHeight);
                     break;
                 default:
                     throw new Java.Lang.IllegalStateException("Unknown measurement with ID " + DominantMeasurement);

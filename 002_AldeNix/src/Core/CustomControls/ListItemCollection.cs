@@ -31,9 +31,11 @@ namespace AldeNix.Core.CustomControls
 			
 			foreach (T length in this.values) {
 				if (length.Label != sectionName) {
-					values = new List<T> ();
 					sectionName = length.Label;
-					result.Add (sectionName, values);
+					if (!result.TryGetValue (sectionName, out values)) {
+						values = new List<T> ();
+						result.Add (sectionName, values);
+					}
 				}
 				values.Add (length);
 			}

@@ -23,6 +23,9 @@ namespace AldeNix.Core.Filters
 				}
 			}
 
+			if (dotIndex >= 0 && (dotIndex < dstart || dotIndex >= dend) && source.ToString().Substring(start, end - start).IndexOfAny(new[] { '.', ',' }) >= 0)
+				return new Java.Lang.String(string.Empty);
+
 			if (dotIndex > 0)
 			{
 				if (dend <= dotIndex)

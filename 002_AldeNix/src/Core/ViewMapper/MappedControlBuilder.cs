@@ -166,6 +166,8 @@ namespace AldeNix.Core.ViewMapper
 
 			if (adapter != null) {
 				spin.Adapter = adapter;
+			} else {
+				adapter = (ArrayAdapter<T>)spin.Adapter;
 			}
 
 			var map = new ControlMap<Spinner> (spin) 

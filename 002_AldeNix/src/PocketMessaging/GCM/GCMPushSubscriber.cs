@@ -128,8 +128,10 @@ namespace AldeNix.PocketMessaging.GCM
 					response = client.UploadString(subscriptionUri, action, json);
 				}
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				Log.Error(TAG, string.Format("{0} to RalsaNex server failed: {1}", action, e.Message));
+				GCMRegistrar.SetRegisteredOnServer(context, action == "DELETE");
 				return false;
 			}
 
