@@ -24,6 +24,7 @@ public class Object : IJavaObject, IDisposable
     public static implicit operator Object(int value) => new JavaBox(value);
     public static implicit operator Object(bool value) => new JavaBox(value);
     public static explicit operator bool(Object value) => Convert.ToBoolean(((JavaBox)value).Value);
+    public static explicit operator int(Object value) => Convert.ToInt32(((JavaBox)value).Value);
 
     /// <summary>Wraps a managed value as Xamarin does when it crosses into Java (a JavaObject box).</summary>
     internal static Object Wrap(object value) => value == null ? null : value as Object ?? (value is string s ? new String(s) : new JavaBox(value));

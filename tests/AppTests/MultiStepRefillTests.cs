@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Android.Host;
+using Android.Views;
 using Android.Widget;
 using AldeNix.PocketTelnevia;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using ZXing.Mobile;
 
@@ -52,6 +55,20 @@ namespace AppTests
             var row = AndroidHost.Rows((AdapterView)AndroidHost.FindView("list_pharmacies"))
                 .Single(r => AndroidHost.TextOf(r.FindViewById(AndroidHost.IdOf("pharmacy_row_display_name"))) == pharmacy);
             AndroidHost.Tap(row.FindViewById(AndroidHost.IdOf("selectorRadio")));
+        }
+
+        /// <summary>Takes a wizard page off the window and puts it back in its place, as a host that swaps its pages in and out does.</summary>
+        static void Reattach(string page)
+        {
+            var view = AndroidHost.FindView(page);
+            AndroidHost.RunOnUi(() =>
+            {
+                var parent = (ViewGroup)view.Parent;
+                var index = parent.IndexOfChild(view);
+                parent.RemoveView(view);
+                parent.AddView(view, index);
+            });
+            AndroidHost.WaitIdle();
         }
 
         static List<string> FillRequests()
@@ -136,6 +153,80 @@ namespace AppTests
             AndroidHost.Back();
             Assert.Equal("HomeScreenActivity", Phone.Top);
             Assert.Equal(before, FillRequests().Count);
+            Phone.NoErrors();
+        }
+
+        [Fact]
+        public void APageTakenOffTheWindowAndPutBackAnswersEachTapOnce()
+        {
+            Phone.BootHome();
+            OpenFromChooser();
+            Reattach("page_demographics");
+            AndroidHost.Tap("edit_text_dob");
+            Assert.Single(AndroidHost.OpenDialogs);
+            AndroidHost.Back();
+            FillDemographics();
+            AndroidHost.Tap("button_next");
+
+            Reattach("page_prescriptions");
+            AndroidHost.TakeToasts();
+            AndroidHost.Tap("add_prescription_submit_button");
+            Assert.Equal(new[] { "Please enter a prescription number." }, AndroidHost.TakeToasts());
+            AddRx("3000001");
+            AndroidHost.Tap("button_next");
+
+            Reattach("page_delivery");
+            var runs = 0;
+            ((DeliveryBasedPharmacyListAdapter)((ListView)AndroidHost.FindView("list_pharmacies")).Adapter).OnIsPopulated += () => runs++;
+            AndroidHost.Pick("spinner_delivery", 1);
+            Assert.Equal(1, runs);
+            Phone.NoErrors();
+        }
+
+        [Fact]
+        public void ARecycledPharmacyRowSelectsThePharmacyItNowShows()
+        {
+            Phone.BootHome();
+            OpenFromChooser();
+            FillDemographics();
+            AndroidHost.Tap("button_next");
+            AddRx("3000001");
+            AndroidHost.Tap("button_next");
+
+            // Scrolled down the Pickup list, the first row comes back for the fourth pharmacy; Mail then leaves
+            // one pharmacy, and the same row comes back for it.
+            var list = (ListView)AndroidHost.FindView("list_pharmacies");
+            var row = AndroidHost.Rows(list)[0];
+            AndroidHost.RunOnUi(() => list.Adapter.GetView(3, row, list));
+            AndroidHost.Pick("spinner_delivery", 2);
+            AndroidHost.RunOnUi(() => list.Adapter.GetView(0, row, list).FindViewById(AndroidHost.IdOf("selectorRadio")).PerformClick());
+            AndroidHost.Tap("button_next");
+            Assert.Equal("Submit", Phone.Text("button_next"));
+            Phone.NoErrors();
+        }
+
+        [Fact]
+        public void TwoMethodsLeavingOneHiddenPharmacyShowTheNoSelectionLineOnce()
+        {
+            Phone.BootHome();
+            // Delivery and Mail each leave only 004, a pharmacy with nothing to show.
+            var file = Path.Combine(AndroidHost.DataDir, "company.json");
+            var company = JObject.Parse(File.ReadAllText(file));
+            company["pharmacies"][2]["display_name"] = "display_only Pine Road";
+            company["pharmacies"][3]["display_name"] = "no_display Harbor";
+            File.WriteAllText(file, company.ToString());
+            Phone.Boot(fresh: false);
+            OpenFromChooser();
+            FillDemographics();
+            AndroidHost.Tap("button_next");
+            AddRx("3000001");
+            AndroidHost.Tap("button_next");
+
+            AndroidHost.Pick("spinner_delivery", 1);
+            AndroidHost.Pick("spinner_delivery", 2);
+            Assert.Single(ListRows("list_pharmacies"), r => r == "This method does not require pharmacy selection.");
+            AndroidHost.Tap("button_next");
+            Assert.Equal("Submit", Phone.Text("button_next"));
             Phone.NoErrors();
         }
 

@@ -114,7 +114,10 @@ namespace AldeNix.PocketTelnevia
             selectionIndicator.Focusable = false;
             selectionIndicator.FocusableInTouchMode = false;
             selectionIndicator.Clickable = true;
-            selectionIndicator.Click += (sender, args) => OnRadioClick(position);
+            // A recycled row keeps its one handler, which reads the position the row shows now.
+            if (selectionIndicator.Tag == null)
+                selectionIndicator.Click += (sender, args) => OnRadioClick((int)selectionIndicator.Tag);
+            selectionIndicator.Tag = position;
         }
 
         private void OnRadioClick(int position)

@@ -86,8 +86,8 @@ namespace AldeNix.PocketTelnevia
         protected override void OnAttachedToWindow()
         {
             base.OnAttachedToWindow();
-            // The spinner and the pharmacy adapter are rebuilt on every attach. Adapter events are
-            // subscribed here and removed in OnDetachedFromWindow.
+            // The spinner and the pharmacy adapter are rebuilt on every attach. Spinner and adapter
+            // events are subscribed here and removed in OnDetachedFromWindow.
             SetupDeliverySpinner();
             SetupPharmacyAdapter();
             AddPharmacyAdapterEvents();
@@ -95,6 +95,7 @@ namespace AldeNix.PocketTelnevia
 
         protected override void OnDetachedFromWindow()
         {
+            _deliverySpinner.ItemSelected -= OnDeliveryMethodSelection;
             RemovePharmacyAdapterEvents();
             base.OnDetachedFromWindow();
         }
@@ -130,7 +131,9 @@ namespace AldeNix.PocketTelnevia
         private void OnIsSingleNoDisplayChoiceAvailable()
         {
             // Called when the method offers one choice with nothing to display. The header
-            // explains why there is nothing to pick.
+            // explains why there is nothing to pick. It is taken off first, as the method before may
+            // have added it already.
+            _pharmaciesListView.RemoveHeaderView(_noSelectionNecessaryHeader);
             _pharmaciesListView.AddHeaderView(_noSelectionNecessaryHeader);
         }
 

@@ -90,13 +90,21 @@ namespace AldeNix.PocketTelnevia
                 UpdateDateOfBirth(ViewModel.DateOfBirth);
             }
 
-            _dateOfBirthInput.Click += (s, e) =>
-            {
-                // Clears an earlier "Please select a date of birth" error as soon as the user
-                // opens the picker.
-                _dateOfBirthInput.Error = null;
-                ShowDateOfBirthDialog();
-            };
+            _dateOfBirthInput.Click += OnDateOfBirthClick;
+        }
+
+        private void OnDateOfBirthClick(object sender, EventArgs e)
+        {
+            // Clears an earlier "Please select a date of birth" error as soon as the user
+            // opens the picker.
+            _dateOfBirthInput.Error = null;
+            ShowDateOfBirthDialog();
+        }
+
+        protected override void OnDetachedFromWindow()
+        {
+            _dateOfBirthInput.Click -= OnDateOfBirthClick;
+            base.OnDetachedFromWindow();
         }
 
         private void ShowDateOfBirthDialog()

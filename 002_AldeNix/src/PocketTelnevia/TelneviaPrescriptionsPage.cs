@@ -162,6 +162,14 @@ namespace AldeNix.PocketTelnevia
             ViewModel.UpdateUi += UpdateUi;
         }
 
+        protected override void OnDetachedFromWindow()
+        {
+            ViewModel.ShowNoRxNumberToAddMessage -= ShowNoRxNumberToAddMessage;
+            ViewModel.ShowRxNumberAlreadyPresentMessage -= ShowRxNumberAlreadyPresentMessage;
+            ViewModel.UpdateUi -= UpdateUi;
+            base.OnDetachedFromWindow();
+        }
+
 
         private void ShowNoRxNumberToAddMessage()
         {

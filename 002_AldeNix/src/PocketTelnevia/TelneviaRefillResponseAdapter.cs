@@ -60,8 +60,8 @@ namespace AldeNix.PocketTelnevia
             {
                 if (prescription.Desc.IsNullOrEmpty())
                 {
-                    _primary.Text = Format(DESCRIPTION_FORMAT, prescription.RxNo);
-                    _secondary.Text = Format(RX_NUMBER_FORMAT, prescription.Message);
+                    _primary.Text = Format(RX_NUMBER_FORMAT, prescription.RxNo);
+                    _secondary.Text = Format(DESCRIPTION_FORMAT, prescription.Message);
                     _tertiary.Text = String.Empty;
                 }
                 else
