@@ -2,17 +2,25 @@
 // web service addresses, and which communicator serves a pharmacy type.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using RalsaNexBusiness.Domain;
+using RalsaNexBusiness.Extensions;
 using RalsaNexBusiness.Persistence;
 using RalsaNexBusiness.Repositories;
 using RalsaNexBusiness.Utils.PrescriptionMatcher;
 using RalsaNexBusiness.WebService;
+using RalsaNexBusiness.WebService.DataCreators;
 using RalsaNexBusiness.WebService.Services;
 using RalsaNexBusiness.WebService.WebServiceConfigurationFactory;
 using Xunit;
 
 namespace BusinessTests
 {
+    // Run alone: one case changes the process's local time zone or culture.
+    [CollectionDefinition("Local settings", DisableParallelization = true)]
+    public class LocalSettings { }
+
+    [Collection("Local settings")]
     public class DomainTests
     {
         [Theory]
@@ -66,6 +74,7 @@ namespace BusinessTests
             typeof(Profile).GetProperty(property).SetValue(profile, value == null ? null : (object)value);
             var validator = new ProfileValidator(PharmacyFor(locationId));
 
+            validator.IsValid(profile, true);
             var result = validator.IsValid(profile, true);
 
             Assert.False(result.Result);
@@ -78,6 +87,40 @@ namespace BusinessTests
             var profile = ValidProfile();
             profile.userName = profile.pin = profile.ConfirmPin = null;
             Assert.True(new ProfileValidator(PharmacyFor("001")).IsBasicInfoValid(profile).Result);
+        }
+
+        [Fact]
+        public void APharmacyWithoutACityOrAConfigurationEntryReadsAsUnset()
+        {
+            var pharmacy = new Pharmacy { display_name = "New", address = "9 Elm St", state = "IL", zip = "62701", configuration = new List<Configuration>() };
+            Assert.False(pharmacy.needs_dob);
+            Assert.Equal(", IL 62701", pharmacy.CityStateZip);
+            Assert.Equal("new,9 elm st,,il,62701", pharmacy.SearchTags);
+        }
+
+        [Fact]
+        public void LocalTimesAndDatesReadTheSameInAnyZoneOrCulture()
+        {
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            var culture = CultureInfo.CurrentCulture;
+            Environment.SetEnvironmentVariable("TZ", "America/New_York");
+            TimeZoneInfo.ClearCachedData();
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var noon = new DateTime(2024, 1, 2, 12, 0, 0, DateTimeKind.Local);
+                Assert.Equal(1704214800000, noon.ToJavaTimeInMillis());
+                Assert.Equal(noon, noon.ToJavaTimeInMillis().FromJavaTimeInMillis());
+
+                var data = new RefillRequestData { Company = new Company { name = "DemoCo" }, LocationId = "004", Profile = TestData.Jane() };
+                Assert.Contains("&date_of_birth=02/03/1980&", new CernerDataCreator(new TestHttpUtility()).CreateStringForRetrievalOf(data));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Theory]

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading;
 using RalsaNexBusiness.CycleTracker;
 using RalsaNexBusiness.Domain;
+using RalsaNexBusiness.Extensions;
 using RalsaNexBusiness.fastJson;
 using RalsaNexBusiness.Persistence;
 using RalsaNexBusiness.Repositories;
@@ -41,7 +42,7 @@ namespace BusinessTests
         [Fact]
         public void SavingACompanySkipsTheDerivedPharmacyFlags()
         {
-            // the needs_*/is_* getters throw for a pharmacy without its configuration list entries
+            // the needs_*/is_* getters are read from the configuration list, not stored
             using (var dir = new TempDir())
             {
                 var file = dir.File("company.json");
@@ -98,15 +99,17 @@ namespace BusinessTests
                 Assert.Equal(jane.profileId, repo.GetProfileFor("jane").profileId);
 
                 read.phoneNumber = "5559990000";
+                read.userName = "janed";
                 Assert.True(repo.SaveProfile(read).Result);
                 read.rxNumber = "1000001";
                 repo.SaveRxNumberForProfile(read);
                 var updated = repo.GetAllProfiles().Single();
                 Assert.Equal("5559990000", updated.phoneNumber);
+                Assert.Equal("janed", updated.userName);
                 Assert.Equal("1000001", updated.rxNumber);
 
                 Assert.True(repo.DeleteProfile(updated).Result);
-                Assert.Null(repo.GetProfileFor("jane"));
+                Assert.Null(repo.GetProfileFor("janed"));
                 Assert.Empty(repo.GetAllProfiles());
             }
         }
@@ -242,6 +245,8 @@ namespace BusinessTests
                     Assert.Equal(2000, repo.GetLastCycle().StartTime);
                     Assert.Equal(2000, repo.GetLastStartTime());
                     Assert.Equal(900, repo.GetLastStopTime());
+                    Assert.Empty(repo.CyclesBetween(1000L.FromJavaTimeInMillis(), 1500L.FromJavaTimeInMillis()));
+                    Assert.Equal(new long[] { 500, 2000 }, repo.CyclesBetween(800L.FromJavaTimeInMillis(), 2500L.FromJavaTimeInMillis()).Select(c => c.StartTime));
 
                     repo.Save(new HealthLogEntry { Time = 3000, Mood = "Tired", Symptoms = new List<Symptom> { new Symptom("Headache", "Mild") } });
                     Assert.True(repo.HasLogForTime(3000));

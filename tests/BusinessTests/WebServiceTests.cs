@@ -130,7 +130,7 @@ namespace BusinessTests
             Assert.False(mixed.SingleResult);
             Assert.Equal("2000001", mixed.RefillResults[SubmissionResult.RX_SUBMITTED].Single().RxNo);
             Assert.Equal("2000002", mixed.RefillResults[SubmissionResult.NO_REFILL_LEFT].Single().RxNo);
-            Assert.Equal("9999999", mixed.RefillResults[SubmissionResult.RX_CANNOT_BE_FILLED].Single().RxNo);
+            Assert.Equal("9999999", mixed.RefillResults[SubmissionResult.COULD_NOT_REFILL].Single().RxNo);
         }
 
         [Fact]

@@ -48,15 +48,21 @@ namespace RalsaNexBusiness.CycleTracker
 
 	    private void Save()
 		{
-		    var json = JSON.Instance.ToJSON(log, false);
-            File.WriteAllText(Filename, json);
+		    lock (log)
+		    {
+		        var json = JSON.Instance.ToJSON(log, false);
+		        File.WriteAllText(Filename, json);
+		    }
 		}
 
 	    public void Save(HealthLogEntry entry)
 	    {
-	        log.Entries.Remove(entry);
-	        if(entry.ContainsData())
-	            log.Entries.Add(entry);
+	        lock (log)
+	        {
+	            log.Entries.Remove(entry);
+	            if(entry.ContainsData())
+	                log.Entries.Add(entry);
+	        }
             
             ThreadPool.QueueUserWorkItem(o => Save());
 	    }
@@ -78,7 +84,7 @@ namespace RalsaNexBusiness.CycleTracker
 
 	    public List<Cycle> CyclesBetween(DateTime start, DateTime end)
 	    {
-            return log.Cycles.FindAll(c => c.StartTime <= end.ToJavaTimeInMillis() || !( c.StopTime < start.ToJavaTimeInMillis()));
+            return log.Cycles.FindAll(c => c.StartTime <= end.ToJavaTimeInMillis() && (c.StopTime == 0 || !( c.StopTime < start.ToJavaTimeInMillis())));
 	    }
 
         public HealthLogEntry FindEntryWithTime(long time)

@@ -41,6 +41,7 @@ namespace RalsaNexBusiness.Domain
         {
             _profile = profile;
             _validateInitialRxNumber = validateInitialRxNumber;
+            ErrorMessages.Clear();
         }
 
         public IValidationResult IsBasicInfoValid(Profile profile, bool validateInitialRxNumber = false)
@@ -53,7 +54,7 @@ namespace RalsaNexBusiness.Domain
             ValidateDateOfBirth();
             ValidateEmail();
             ValidateLocationId();
-            return new ValidationResult(ErrorMessages.Count == 0, ErrorMessages.ToString());
+            return new ValidationResult(ErrorMessages.Count == 0, string.Join(", ", ErrorMessages.Values));
         }
 
         public IValidationResult IsValid(Profile profile, bool validateInitialRxNumberIfIntegrated = false)
@@ -63,7 +64,7 @@ namespace RalsaNexBusiness.Domain
             ValidateUsername();
             ValidatePin();
             ValidateConfirmPin();
-            return new ValidationResult(ErrorMessages.Count == 0, ErrorMessages.ToString());
+            return new ValidationResult(ErrorMessages.Count == 0, string.Join(", ", ErrorMessages.Values));
         }
 
         private void ValidateRxNumber()

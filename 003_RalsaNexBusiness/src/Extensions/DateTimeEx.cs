@@ -7,7 +7,7 @@ namespace RalsaNexBusiness.Extensions
         public static long ToJavaTimeInMillis(this DateTime time)
         {
             var epoch = new DateTime(1970, 1, 1);
-            return (time.Ticks - epoch.Ticks) / TimeSpan.TicksPerMillisecond;
+            return (time.ToUniversalTime().Ticks - epoch.Ticks) / TimeSpan.TicksPerMillisecond;
         }
 
         public static bool IsInTheFuture(this DateTime time)

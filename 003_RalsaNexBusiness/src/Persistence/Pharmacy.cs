@@ -21,7 +21,7 @@ namespace RalsaNexBusiness.Persistence
 
         public string display_name
         {
-            get { return DisplayName.Replace("''", "'"); }
+            get { return DisplayName?.Replace("''", "'"); }
             set { DisplayName = value; }
         }
 
@@ -39,13 +39,13 @@ namespace RalsaNexBusiness.Persistence
 
         public string address
         {
-            get { return Address.Replace("''", "'"); }
+            get { return Address?.Replace("''", "'"); }
             set { Address = value; }
         }
 
         public string city
         {
-            get { return City.Replace("''", "'"); }
+            get { return City?.Replace("''", "'"); }
             set { City = value; }
         }
 
@@ -162,8 +162,8 @@ namespace RalsaNexBusiness.Persistence
             {
                 return false;
             }
-            var result = configuration.Where(x => x.attribute == property).First();
-            return result.value == "true";
+            var result = configuration.Where(x => x.attribute == property).FirstOrDefault();
+            return result != null && result.value == "true";
         }
 
         public string FilterRxNumber(string value)

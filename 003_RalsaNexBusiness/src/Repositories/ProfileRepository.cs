@@ -85,13 +85,13 @@ namespace RalsaNexBusiness.Repositories
             {
                 insertQuery = @"UPDATE OR FAIL Profiles set pin = ?, rxNumber = ?, 
                                         firstName = ?, lastName = ?, phoneNumber = ?, 
-                                        dateOfBirth = ?, email = ?, patient_auth_code = ?, optional_json = ?, location_id = ?
- where userName = ?";
+                                        dateOfBirth = ?, email = ?, patient_auth_code = ?, optional_json = ?, location_id = ?, userName = ?
+ where profileId = ?";
                 args = new object[] { profile.pin ?? string.Empty, profile.rxNumber ?? string.Empty, profile.firstName ?? string.Empty,
                                         profile.lastName ?? string.Empty,
                                         profile.phoneNumber ?? string.Empty, dateOfBirth,
                                         profile.email ?? string.Empty, profile.patient_auth_code ?? string.Empty, profile.optional_json ?? string.Empty,
-                                        profile.location_id ?? string.Empty, profile.userName ?? string.Empty };
+                                        profile.location_id ?? string.Empty, profile.userName ?? string.Empty, profile.profileId };
             }
             else
             {

@@ -120,13 +120,13 @@ namespace RalsaNexBusiness.WebService
         }
 
         /// <summary>
-        /// True only for O and the bare code P, which has no CodeList entry. N and all other codes
+        /// True only for O, N and the bare code P, which has no CodeList entry. All other codes
         /// return false, so a code can be neither a success nor a failure.
         /// </summary>
         public static bool IsAFailureCode(string code)
         {
             return code == COULD_NOT_REFILL ||
-                   code == COULD_NOT_REFILL ||
+                   code == RX_CANNOT_BE_FILLED ||
                    code == "P";
         }
     }

@@ -60,10 +60,10 @@ namespace RalsaNexBusiness.WebService.DataCreators {
             
             var urlParams = new Dictionary<string, string>
             {
-                {"company_name", requestData.Company.name},
-                {"location_id", requestData.LocationId},
+                {"company_name", http.UrlEncode(requestData.Company.name ?? string.Empty)},
+                {"location_id", http.UrlEncode(requestData.LocationId ?? string.Empty)},
                 {"last_name", http.UrlEncode(profile.lastName ?? string.Empty)},
-                {"rxnumber", requestData.InitialRxNumber},
+                {"rxnumber", http.UrlEncode(requestData.InitialRxNumber ?? string.Empty)},
                 {"first_name", http.UrlEncode(profile.firstName ?? string.Empty)},
                 {"email", http.UrlEncode(profile.email ?? string.Empty)},
                 {"date_of_birth", GetDateOfBirthString(profile.dateOfBirth)},
@@ -78,7 +78,7 @@ namespace RalsaNexBusiness.WebService.DataCreators {
                 return null;
             }
 
-            return dob.Value.ToString("MM/dd/yyyy");
+            return dob.Value.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         private string BuildParamString(IEnumerable<KeyValuePair<string, string>> urlParams)
