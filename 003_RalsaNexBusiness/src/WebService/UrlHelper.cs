@@ -41,8 +41,8 @@ namespace RalsaNexBusiness.WebService
             this._relativeUriMap.Add(NEW_PATIENTS_URI_KEY, @"new_patients");
             this._relativeUriMap.Add(PRESCRIPTION_TRANSFERS_URI_KEY, @"prescription_transfers");
             this._relativeUriMap.Add(PHARMACIST_QUESTION_URI_KEY, @"pharmacist_questions");
-            // Two placeholders, company name then sent_since. Neither value is escaped here apart
-            // from what Uri itself escapes.
+            // Two placeholders, company name then sent_since. The company name is escaped by the
+            // getter; sent_since is not, apart from what Uri itself escapes.
             this._relativeUriMap.Add(MESSAGES_URI_KEY, @"companies/{0}/messages.json?sent_since={1}");
             this._relativeUriMap.Add(DEVICE_IDS_URI_KEY, @"companies/{0}/device_ids/{1}");
         }
@@ -67,9 +67,8 @@ namespace RalsaNexBusiness.WebService
 
         public Uri GetVersionCheckUrl(string companyName)
         {
-            // The company name fills the query unescaped, so 'Main St' gives 'company=Main St'
-            // until Uri escapes the space.
-            return new Uri(string.Format("{0}{1}", _baseUri, string.Format(_relativeUriMap[VERSION_CHECK_URI_KEY], companyName)));
+            // The company name fills the query escaped, so 'Main St' gives 'company=Main%20St'.
+            return new Uri(string.Format("{0}{1}", _baseUri, string.Format(_relativeUriMap[VERSION_CHECK_URI_KEY], Uri.EscapeDataString(companyName ?? string.Empty))));
         }
 
         public Uri GetNewPatientsUrl()
@@ -90,14 +89,14 @@ namespace RalsaNexBusiness.WebService
         #region push messages
         public Uri GetMessagesUrl(string companyName, string sentSince)
         {
-            string relativeUrl = string.Format(this._relativeUriMap[MESSAGES_URI_KEY], companyName, sentSince);
+            string relativeUrl = string.Format(this._relativeUriMap[MESSAGES_URI_KEY], Uri.EscapeDataString(companyName ?? string.Empty), sentSince);
             return new Uri(string.Format("{0}{1}", this._baseUri, relativeUrl));
         }
 
         public Uri GetDeviceIdUrl(string companyName, string uuid)
         {
             // Names 'x' and 'y' give 'companies/x/device_ids/y'.
-            string relativeUrl = string.Format(this._relativeUriMap[DEVICE_IDS_URI_KEY], companyName, uuid);
+            string relativeUrl = string.Format(this._relativeUriMap[DEVICE_IDS_URI_KEY], Uri.EscapeDataString(companyName ?? string.Empty), uuid);
             return new Uri(string.Format("{0}{1}", this._baseUri, relativeUrl));
         }
         #endregion

@@ -14,7 +14,7 @@ namespace RalsaNexBusiness.WebService.DataCreators
 {
     public class DefaultProfileBasedDataCreator : IPostDataCreator
     {
-        private readonly IHttpUtility _httpUtility;
+        protected readonly IHttpUtility _httpUtility;
 
         public DefaultProfileBasedDataCreator(IHttpUtility httpUtility)
         {
@@ -42,8 +42,8 @@ namespace RalsaNexBusiness.WebService.DataCreators
             var ret = string.Format(
                 "{0}{9}company_name={1}&location_id={2}&first_name={3}&last_name={4}&phone_number={5}&pickup_type={6}&comment={7}&device=Android&method={8}",
                                     GetPrescriptionsString(refillRequestData),
-                                    refillRequestData.Company.name,
-                                    refillRequestData.LocationId,
+                                    _httpUtility.UrlEncode(refillRequestData.Company.name ?? string.Empty),
+                                    _httpUtility.UrlEncode(refillRequestData.LocationId ?? string.Empty),
                                     _httpUtility.UrlEncode(profile.firstName ?? string.Empty),
                                     _httpUtility.UrlEncode(profile.lastName ?? string.Empty),
                                     profile.phoneNumber,
@@ -67,10 +67,10 @@ namespace RalsaNexBusiness.WebService.DataCreators
             var profile = refillRequestData.Profile;
             var urlParams = new Dictionary<string, string>
             {
-                {"company_name", refillRequestData.Company.name},
-                {"location_id", refillRequestData.LocationId},
+                {"company_name", _httpUtility.UrlEncode(refillRequestData.Company.name ?? string.Empty)},
+                {"location_id", _httpUtility.UrlEncode(refillRequestData.LocationId ?? string.Empty)},
                 {"last_name", _httpUtility.UrlEncode(profile.lastName ?? string.Empty)},
-                {"rxnumber", refillRequestData.InitialRxNumber},
+                {"rxnumber", _httpUtility.UrlEncode(refillRequestData.InitialRxNumber ?? string.Empty)},
                 {"first_name", _httpUtility.UrlEncode(profile.firstName ?? string.Empty)},
                 {"email", _httpUtility.UrlEncode(profile.email ?? string.Empty)},
                 {"dob", profile.dateOfBirth.HasValue ? FormattedDateTime(profile.dateOfBirth.Value) : null},

@@ -22,11 +22,11 @@ namespace RalsaNexBusiness.WebService.DataCreators
         protected override string AdditionalSubmissionParameters(Dictionary<string, object> optional_json)
         {
             string ret = string.Empty;
-            // Appends only when the key exists. The value is trimmed but not URL-encoded, so ' 123
+            // Appends only when the key exists. The value is trimmed and URL-encoded, so ' 123
             // ' gives &record_number=123.
             if (optional_json.ContainsKey("patient_record_number"))
             {
-                ret += string.Format("&record_number={0}", optional_json["patient_record_number"].ToString().Trim());
+                ret += string.Format("&record_number={0}", _httpUtility.UrlEncode(optional_json["patient_record_number"].ToString().Trim()));
             }
             return ret;
         }

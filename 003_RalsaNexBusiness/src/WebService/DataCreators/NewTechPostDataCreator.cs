@@ -23,13 +23,13 @@ namespace RalsaNexBusiness.WebService.DataCreators
             string ret = string.Empty;
             if (optional_json.ContainsKey("patient_record_number"))
             {
-                ret += string.Format("&record_number={0}", optional_json["patient_record_number"].ToString().Trim());
+                ret += string.Format("&record_number={0}", _httpUtility.UrlEncode(optional_json["patient_record_number"].ToString().Trim()));
             }
             // Each key is checked on its own, so none, one or both parameters are appended. When
             // both are present, the record number comes first.
             if (optional_json.ContainsKey("rx_local_status_type"))
             {
-                ret += string.Format("&rx_local_status_type={0}", optional_json["rx_local_status_type"].ToString().Trim());
+                ret += string.Format("&rx_local_status_type={0}", _httpUtility.UrlEncode(optional_json["rx_local_status_type"].ToString().Trim()));
             }
             return ret;
         }

@@ -38,14 +38,14 @@ namespace RalsaNexBusiness.WebService.DataCreators
         public string CreateStringForSubmissionOf(RefillRequestData refillRequestData)
         {
             var profile = refillRequestData.Profile;
-            // Placeholder {9} puts the answers between the refills and company_name. Only the
-            // names and the comment are URL-encoded, with null sent as empty text. Company name,
-            // location, phone, pickup type and method go in as they are.
+            // Placeholder {9} puts the answers between the refills and company_name. The company
+            // name, location, names and comment are URL-encoded, with null sent as empty text. Phone,
+            // pickup type and method go in as they are.
             var ret = string.Format(
                 "{0}{9}company_name={1}&location_id={2}&first_name={3}&last_name={4}&phone_number={5}&pickup_type={6}&comment={7}&device=Android&method={8}",
                                     GetPrescriptionsString(refillRequestData),
-                                    refillRequestData.Company.name,
-                                    refillRequestData.LocationId,
+                                    _httpUtility.UrlEncode(refillRequestData.Company.name ?? string.Empty),
+                                    _httpUtility.UrlEncode(refillRequestData.LocationId ?? string.Empty),
                                     _httpUtility.UrlEncode(profile.firstName ?? string.Empty),
                                     _httpUtility.UrlEncode(profile.lastName ?? string.Empty),
                                     profile.phoneNumber,
