@@ -8,7 +8,7 @@ namespace RalsaNexBusiness.Domain
 		private const int DEFAULT_CHARACTERS_TO_SKIP=0;
 		private const int DEFAULT_MAX_SCAN_LENGTH = 7;
 		public static readonly ScanMap DEFAULT = new ScanMap(DEFAULT_CHARACTERS_TO_SKIP, DEFAULT_MAX_SCAN_LENGTH);
-		private static readonly Regex SCAN_MAP_FORMAT= new Regex("\\d{1,3},\\d{1,3}");
+		private static readonly Regex SCAN_MAP_FORMAT= new Regex("^\\d{1,3},\\d{1,3}$");
 
 		public ScanMap(int numCharsToSkip, int numCharsToAccept)
 		{

@@ -10,7 +10,7 @@ namespace RalsaNexBusiness.Extensions
             {
                 while (enumer.MoveNext())
                 {
-                    yield return enumer.Take(batchSizeMax);
+                    yield return new List<T>(enumer.Take(batchSizeMax));
                 }
             }
         }

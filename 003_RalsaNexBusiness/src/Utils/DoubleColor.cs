@@ -41,7 +41,7 @@ namespace RalsaNexBusiness.Utils {
         }
 
         static int DoubleToInt(double val) {
-            return (int) (val * MAX_COLOR_INT_VALUE);
+            return (int) System.Math.Round(val * MAX_COLOR_INT_VALUE);
         }
 
         static double IntToDouble(int val) {

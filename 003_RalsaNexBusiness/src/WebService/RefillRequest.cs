@@ -55,9 +55,11 @@ namespace RalsaNexBusiness.WebService
             {
                 // Uses a 20-second timeout and sends none of the queued headers, but still clears
                 // them after a success.
-                var client = new WebDownload(20000);
-                response = client.DownloadString(url);
-                client.Dispose();
+                using (var client = new WebDownload(20000))
+                {
+                    response = client.DownloadString(url);
+                    client.Dispose();
+                }
             }
             catch (Exception ex)
             {
@@ -119,13 +121,13 @@ namespace RalsaNexBusiness.WebService
             get
             {
                 // The profile's rx number wins when it has text other than spaces, and Profile
-                // must be set. Otherwise the first prescription is used, and a null list gives
-                // null.
+                // must be set. Otherwise the first prescription is used, and a null or empty list
+                // gives null.
                 if (!string.IsNullOrWhiteSpace(Profile.rxNumber))
                 {
                     return Profile.rxNumber;
                 }
-                return (Prescriptions == null ? null : Prescriptions.First().rx_number);
+                return (Prescriptions == null || Prescriptions.Count == 0 ? null : Prescriptions.First().rx_number);
             }
         }
 

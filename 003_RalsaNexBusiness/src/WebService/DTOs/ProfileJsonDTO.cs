@@ -32,14 +32,14 @@ namespace RalsaNexBusiness.WebService.DTOs
             {
                 _optional = value;
                 // The text is built only when none exists yet, so a map set after optionalString
-                // keeps the earlier text. Values go in through formatting with no escaping, so
-                // {a:1} becomes { "a":"1" }.
+                // keeps the earlier text. Values go in as text with quotes and backslashes escaped,
+                // so {a:1} becomes { "a":"1" }.
                 if ((_optional != null) && (string.IsNullOrEmpty(_optionalString)))
                 {
                     var builder = new StringBuilder();
                     foreach (var kvp in _optional)
                     {
-                        builder.AppendFormat("\"{0}\":\"{1}\",", kvp.Key, kvp.Value);
+                        builder.AppendFormat("\"{0}\":\"{1}\",", kvp.Key, Convert.ToString(kvp.Value).Replace("\\", "\\\\").Replace("\"", "\\\""));
                     }
                     if (builder.Length > 0)
                     {
