@@ -181,12 +181,7 @@ namespace AppTests
         [Fact]
         public void APharmacyWithNoStoredHoursIsListedWithoutThemAndOpensItsInfo()
         {
-            Phone.BootHome();
-            var file = Path.Combine(AndroidHost.DataDir, "company.json");
-            var company = JObject.Parse(File.ReadAllText(file));
-            company["pharmacies"][1]["store_hours"] = new JArray();
-            File.WriteAllText(file, company.ToString());
-            Phone.Boot(fresh: false);
+            Phone.BootHomeWithCompany(c => c["pharmacies"][1]["store_hours"] = new System.Text.Json.Nodes.JsonArray());
             AndroidHost.Tap("pocketHomeShowLocationsButton");
             Assert.Equal("Today's Hours: ", Texts(Rows("lstLocations")[1])[1]);
             AndroidHost.Pick("lstLocations", 1);

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Android.Host;
 using Android.Views;
 using Android.Widget;
 using AldeNix.PocketTelnevia;
-using Newtonsoft.Json.Linq;
 using Xunit;
 using ZXing.Mobile;
 
@@ -208,14 +206,12 @@ namespace AppTests
         [Fact]
         public void TwoMethodsLeavingOneHiddenPharmacyShowTheNoSelectionLineOnce()
         {
-            Phone.BootHome();
             // Delivery and Mail each leave only 004, a pharmacy with nothing to show.
-            var file = Path.Combine(AndroidHost.DataDir, "company.json");
-            var company = JObject.Parse(File.ReadAllText(file));
-            company["pharmacies"][2]["display_name"] = "display_only Pine Road";
-            company["pharmacies"][3]["display_name"] = "no_display Harbor";
-            File.WriteAllText(file, company.ToString());
-            Phone.Boot(fresh: false);
+            Phone.BootHomeWithCompany(c =>
+            {
+                c["pharmacies"][2]["display_name"] = "display_only Pine Road";
+                c["pharmacies"][3]["display_name"] = "no_display Harbor";
+            });
             OpenFromChooser();
             FillDemographics();
             AndroidHost.Tap("button_next");

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Android.Host;
 using Backend;
 using Xunit;
@@ -45,6 +46,18 @@ namespace AppTests
             Boot();
             AndroidHost.Tap("btnAccept");
             AndroidHost.Pick("location_list", 0);
+            Assert.Equal("HomeScreenActivity", Top);
+        }
+
+        /// <summary>Home reached, then the device's company file changed and the app started again on it.</summary>
+        public static void BootHomeWithCompany(Action<JsonObject> change)
+        {
+            BootHome();
+            var file = Path.Combine(AndroidHost.DataDir, "company.json");
+            var company = JsonNode.Parse(File.ReadAllText(file)).AsObject();
+            change(company);
+            File.WriteAllText(file, company.ToJsonString());
+            Boot(fresh: false);
             Assert.Equal("HomeScreenActivity", Top);
         }
 

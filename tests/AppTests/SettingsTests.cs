@@ -15,18 +15,6 @@ namespace AppTests
     {
         const string Terms = "file:///android_asset/rxterms.html";
 
-        /// <summary>Home reached, then the device's company file changed and the app started again on it.</summary>
-        static void BootHomeWithCompany(Action<JsonObject> change)
-        {
-            Phone.BootHome();
-            var file = Path.Combine(AndroidHost.DataDir, "company.json");
-            var company = JsonNode.Parse(File.ReadAllText(file)).AsObject();
-            change(company);
-            File.WriteAllText(file, company.ToJsonString());
-            Phone.Boot(fresh: false);
-            Assert.Equal("HomeScreenActivity", Phone.Top);
-        }
-
         static string Asset(string name)
         {
             using var reader = new StreamReader(AndroidHost.Application.Assets.Open(name));
@@ -115,7 +103,7 @@ namespace AppTests
         [InlineData(1, false)]
         public void PickupLocationIsOfferedOnlyWithSeveralLocations(int locations, bool offered)
         {
-            BootHomeWithCompany(c =>
+            Phone.BootHomeWithCompany(c =>
             {
                 var kept = new JsonArray(c["pharmacies"].AsArray().Take(locations).Select(p => p.DeepClone()).ToArray());
                 c["pharmacies"] = kept;
@@ -128,7 +116,7 @@ namespace AppTests
         [Fact]
         public void ConnectListsTheSetLinksAndOpensTheTappedOne()
         {
-            BootHomeWithCompany(c => c["social_media"]["twitter"] = "");
+            Phone.BootHomeWithCompany(c => c["social_media"]["twitter"] = "");
             AndroidHost.Tap("pocketHomeConnectButton");
             Assert.Equal("SocialMediaLinkActivity", Phone.Top);
             var rows = AndroidHost.Rows((Android.Widget.ListView)AndroidHost.FindView("android:list"));
@@ -165,7 +153,7 @@ namespace AppTests
         [Fact]
         public void DrugInformationIsOfferedOnlyWhenTheFeatureIsOn()
         {
-            BootHomeWithCompany(c => c["feature_set"]["has_medication_info"] = false);
+            Phone.BootHomeWithCompany(c => c["feature_set"]["has_medication_info"] = false);
             Assert.DoesNotContain(AndroidHost.MenuItems(), i => i.ItemId == AndroidHost.IdOf("nav_drug_information"));
             Assert.Contains(AndroidHost.MenuItems(), i => i.ItemId == AndroidHost.IdOf("navBarSettings"));
         }
