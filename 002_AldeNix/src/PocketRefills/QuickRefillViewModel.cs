@@ -147,9 +147,10 @@ namespace AldeNix.PocketRefills
 
             _selectedDeliveryOption = IsPickupTheOnlyDeliveryOption ? DeliveryOptions.Pickup : DeliveryOptions.NotSet;
             var defaultDeliveryOption = _preferences.getDefaultDeliveryOption();
-            if (!String.IsNullOrWhiteSpace(defaultDeliveryOption) && _deliveryOptionList.Contains(DeliveryOptions.GetDeliveryOptionFor(defaultDeliveryOption)))
+            var savedDeliveryOption = DeliveryOptions.GetDeliveryOptionFor(defaultDeliveryOption);
+            if (!String.IsNullOrWhiteSpace(defaultDeliveryOption) && _deliveryOptionList.Contains(savedDeliveryOption))
             {
-                _selectedDeliveryOption = DeliveryOptions.GetDeliveryOptionFor(defaultDeliveryOption);
+                _selectedDeliveryOption = savedDeliveryOption;
             }
         }
 
