@@ -89,9 +89,9 @@ namespace AldeNix.PocketNewPatient
 
 		private void ShowDatePickerDialog()
 		{
-			var pDate = CreateDateOfBirthPicker();
-			var datePicker = CreateDatePickerDialog(pDate);
-			datePicker.Show();
+			var datePicker = CreateDateOfBirthPicker();
+			var dialog = CreateDatePickerDialog(datePicker);
+			dialog.Show();
 		}
 
 		private DatePicker CreateDateOfBirthPicker()
@@ -199,9 +199,9 @@ namespace AldeNix.PocketNewPatient
 			return isValid;
 		}
 
-		private static bool IsValidPhoneLength(string pNum)
+		private static bool IsValidPhoneLength(string phoneNumber)
 		{
-			return pNum.Length >= 10;
+			return phoneNumber.Length >= 10;
 		}
 
 		private void FindTextFields()

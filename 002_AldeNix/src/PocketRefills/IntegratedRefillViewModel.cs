@@ -47,10 +47,10 @@ namespace AldeNix.PocketRefills
             this.pharmacyRepo = pharmacyRepo;
             _companyRepository = companyRepository;
 
-            var p = profileBundler.UnBundle();
-            if (!string.IsNullOrWhiteSpace(p.userName)) //Is logged in
+            var profile = profileBundler.UnBundle();
+            if (!string.IsNullOrWhiteSpace(profile.userName)) //Is logged in
             {
-                _fullProfile = _profileRepository.GetProfileFor(p.userName);
+                _fullProfile = _profileRepository.GetProfileFor(profile.userName);
                 pharmacy = pharmacyRepo.GetPharmacyFor(_fullProfile.location_id);
             }
 

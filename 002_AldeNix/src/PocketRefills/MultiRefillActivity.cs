@@ -55,13 +55,13 @@ namespace AldeNix.PocketRefills
 
 		void SetupScanMap ()
 		{
-			var deliveryOption = new ScanMapBundler(this.Intent).UnBundle();
+			var scanMap = new ScanMapBundler(this.Intent).UnBundle();
 			var locationId = Intent.GetStringExtra ("location_id");
  
 			_viewModel.SetPharmacyLocationId (locationId);
 
-			if (!string.IsNullOrWhiteSpace (deliveryOption)) {
-				string[] parts = deliveryOption.Split (new[] { ',' });
+			if (!string.IsNullOrWhiteSpace (scanMap)) {
+				string[] parts = scanMap.Split (new[] { ',' });
 				numCharsToSkip = int.Parse (parts [0]);
 				numCharsToAccept = int.Parse (parts [1]);
 			}

@@ -90,16 +90,16 @@ namespace AldeNix.PocketRefills
             _prescriptionVMs = new Dictionary<string, List<Prescription>>(_prescriptions.Count);
             for (int i = 0; i < distinctStatuses.Count(); i++)
             {
-                var s = distinctStatuses.ElementAt(i);
+                var status = distinctStatuses.ElementAt(i);
                 var prescriptions = new List<Prescription>();
                 for (int j = 0; j < _prescriptions.Count; j++)
                 {
-                    if (_prescriptions[j].status.Equals(s))
+                    if (_prescriptions[j].status.Equals(status))
                     {
                         prescriptions.Add(_prescriptions[j]);
                     }
                 }
-                _prescriptionVMs.Add(s, prescriptions);
+                _prescriptionVMs.Add(status, prescriptions);
             }
             return _prescriptionVMs;
         }

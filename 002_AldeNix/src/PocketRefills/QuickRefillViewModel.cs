@@ -80,19 +80,19 @@ namespace AldeNix.PocketRefills
 
         public void SetupProfileViewModel(ProfileBundler profileBundler)
         {
-            var _profile = profileBundler.UnBundle();
+            var bundledProfile = profileBundler.UnBundle();
 
-            if (!string.IsNullOrWhiteSpace(_profile.userName))
+            if (!string.IsNullOrWhiteSpace(bundledProfile.userName))
             {
                 LoadingFromProfile = true;
-                var profile = _profileRepository.GetProfileFor(_profile.userName);
+                var profile = _profileRepository.GetProfileFor(bundledProfile.userName);
                 ProfileViewModel = new ProfileViewModel(profile, _pharmacyRepository.GetPharmacyFor(profile.location_id));
             }
             else
             {
                 LoadingFromProfile = false;
                 var pharmacy = _pharmacies.Count == 2 ? _pharmacies[1] : Pharmacy.NotSetPharmacy;
-                ProfileViewModel = new ProfileViewModel(_profile, pharmacy);
+                ProfileViewModel = new ProfileViewModel(bundledProfile, pharmacy);
             }
         }
 
@@ -252,7 +252,7 @@ namespace AldeNix.PocketRefills
             {
                 _preferences.setDefaultDeliveryOption(_selectedDeliveryOption.Name);
 
-                var reqestData = new RefillRequestData();
+                var requestData = new RefillRequestData();
 
                 if (!string.IsNullOrWhiteSpace(ProfileViewModel.Profile.userName))
                 {
@@ -266,18 +266,18 @@ namespace AldeNix.PocketRefills
                     });
                 }
 
-                reqestData.Method = _methodOfSubmission;
-                reqestData.Comment = ProfileViewModel.Pharmacy.allows_comments ? Comment : string.Empty;
-                reqestData.Profile = ProfileViewModel.Profile;
-                reqestData.LocationId = ProfileViewModel.Pharmacy.location_id;
-                reqestData.Company = _companyRepository.Company;
-                reqestData.PickupTypeSelected = _selectedDeliveryOption.Name;
-                reqestData.Prescriptions = Prescriptions.Select(p =>
+                requestData.Method = _methodOfSubmission;
+                requestData.Comment = ProfileViewModel.Pharmacy.allows_comments ? Comment : string.Empty;
+                requestData.Profile = ProfileViewModel.Profile;
+                requestData.LocationId = ProfileViewModel.Pharmacy.location_id;
+                requestData.Company = _companyRepository.Company;
+                requestData.PickupTypeSelected = _selectedDeliveryOption.Name;
+                requestData.Prescriptions = Prescriptions.Select(p =>
                 {
-                    return new Prescription { rx_number = p.rx_number, store_no = reqestData.LocationId };
+                    return new Prescription { rx_number = p.rx_number, store_no = requestData.LocationId };
                 }).ToList();
 
-                _submissionResult = _webServiceConfiguration.GetCommunicatorFor(ProfileViewModel.Pharmacy.type).Service.ValidateAndSubmitRefillRequest(reqestData);
+                _submissionResult = _webServiceConfiguration.GetCommunicatorFor(ProfileViewModel.Pharmacy.type).Service.ValidateAndSubmitRefillRequest(requestData);
             }
             catch (Exception exception)
             {

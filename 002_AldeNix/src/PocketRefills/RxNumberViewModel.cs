@@ -4,13 +4,13 @@ namespace AldeNix.PocketRefills
 {
     public class RxNumberViewModel : ISelectableViewModel
     {
-        public RxNumberViewModel(string rxNumber, int index, bool selected, string name = null, string origin_store = null)
+        public RxNumberViewModel(string rxNumber, int index, bool selected, string name = null, string originStore = null)
         {
             RxNumber = rxNumber;
             Index = index;
             Selected = selected;
             Name = name;
-            OriginStore = origin_store;
+            OriginStore = originStore;
         }
 
         public string RxNumber { get; set; }

@@ -134,9 +134,9 @@ namespace AldeNix.PocketTransfer
 			return isValid;
 		}
 
-		private bool ValidPhoneNumberLength(string pNum)
+		private bool ValidPhoneNumberLength(string phoneNumber)
 		{
-			return pNum.Length >= 10;
+			return phoneNumber.Length >= 10;
 		}
 
 		private void SetError(EditText field, string msg)
