@@ -36,7 +36,7 @@ namespace AldeNix.PocketTelnevia
             SetContentView(Resource.Layout.multi_step_refill);
 
             var demographics = FindViewById<TelneviaDemographicsPage>(Resource.Id.page_demographics);
-            demographics.ViewModel = _viewModel.DemogaphicsViewModel;
+            demographics.ViewModel = _viewModel.DemographicsViewModel;
             var prescriptions = FindViewById<TelneviaPrescriptionsPage>(Resource.Id.page_prescriptions);
             prescriptions.ViewModel = _viewModel.PrescriptionsViewModel;
             var delivery = FindViewById<TelneviaDeliveryPage>(Resource.Id.page_delivery);

@@ -53,7 +53,7 @@ namespace AldeNix.PocketTelnevia
             SubmissionMethod = methodBundler.UnBundle();
         }
 
-        public TelneviaDemographicsViewModel DemogaphicsViewModel { get; private set; }
+        public TelneviaDemographicsViewModel DemographicsViewModel { get; private set; }
         public TelneviaPrescriptionsViewModel PrescriptionsViewModel { get; private set; }
         public TelneviaDeliveryViewModel DeliveryViewModel { get; private set; }
         public TelneviaPaymentViewModel PaymentViewModel { get; private set; }
@@ -106,7 +106,7 @@ namespace AldeNix.PocketTelnevia
         {
             get
             {
-                Profile profile = DemogaphicsViewModel.BuildPartialProfile();
+                Profile profile = DemographicsViewModel.BuildPartialProfile();
                 profile.location_id = SelectedLocationId;
                 return profile;
             }
@@ -114,7 +114,7 @@ namespace AldeNix.PocketTelnevia
 
         private void InitializeDemographicsViewModel(TelneviaDemographicsViewModel viewModel, ProfileBundler profileBundler)
         {
-            DemogaphicsViewModel = viewModel;
+            DemographicsViewModel = viewModel;
 
             Profile profile
                 = profileBundler.UnBundle();
@@ -122,7 +122,7 @@ namespace AldeNix.PocketTelnevia
             if (!string.IsNullOrWhiteSpace(profile.userName))
             {
                 Profile profileFromDb = _profileRepo.GetProfileFor(profile.userName);
-                DemogaphicsViewModel.SetFromProfile(profileFromDb);
+                DemographicsViewModel.SetFromProfile(profileFromDb);
             }
         }
 
@@ -134,7 +134,7 @@ namespace AldeNix.PocketTelnevia
             viewModel.AddNewPrescriptions(passedPrescriptions);
 
             // The stored profile's id, kept by the demographics view model; the bundled profile has only the user name.
-            viewModel.AddProfile(DemogaphicsViewModel.BuildPartialProfile());
+            viewModel.AddProfile(DemographicsViewModel.BuildPartialProfile());
         }
 
         private void InitializeDeliveryViewModel(TelneviaDeliveryViewModel viewModel)
