@@ -51,7 +51,7 @@ namespace AldeNix.PocketRefills
 				refill.IsChecked = true;
 				NewPrescriptionViewModels.Add (refill);
 			});
-			InputFilter = appConfig.AllowsCharactersInRxNumber ? (IInputFilter)charactersAndNumbersOnlyInputFilter : (IInputFilter)numbersOnlyFilter; 
+			InputFilter = appConfig.AllowsCharactersInRxNumber ? (IInputFilter)charactersAndNumbersOnlyInputFilter : numbersOnlyFilter; 
 			SetNumberInputType = !appConfig.AllowsCharactersInRxNumber;
 		}
 
@@ -131,7 +131,7 @@ namespace AldeNix.PocketRefills
 
 		public void SelectAll()
 		{
-			((IEnumerable<RefillViewModel>)PrescriptionHistoryViewModels).Union (NewPrescriptionViewModels)
+			PrescriptionHistoryViewModels.Union (NewPrescriptionViewModels)
 			                                                             .ToList ()
 			                                                             .ForEach (x => {
 				x.IsChecked = true;
@@ -141,7 +141,7 @@ namespace AldeNix.PocketRefills
 
 		public void UnSelectAll()
 		{
-			((IEnumerable<RefillViewModel>)PrescriptionHistoryViewModels).Union (NewPrescriptionViewModels)
+			PrescriptionHistoryViewModels.Union (NewPrescriptionViewModels)
 				.ToList ()
 				.ForEach (x => {
 					x.IsChecked = false;
@@ -156,7 +156,7 @@ namespace AldeNix.PocketRefills
 				return;
 			}
 
-			if (((IEnumerable<RefillViewModel>)NewPrescriptionViewModels).Union (PrescriptionHistoryViewModels).All (t => !t.IsChecked)) {
+			if (NewPrescriptionViewModels.Union (PrescriptionHistoryViewModels).All (t => !t.IsChecked)) {
 				ShowNoRxNumberSelectedMessage.RaiseIfNotNull ();
 				return;
 			}

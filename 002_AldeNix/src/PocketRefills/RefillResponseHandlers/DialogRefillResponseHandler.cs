@@ -43,7 +43,7 @@ namespace AldeNix.PocketRefills.RefillResponseHandlers
 			var evt = new MixpanelPageViewEvent("Refill", "Single Submission Failure");
 			evt.AddProperty("Mesasage", message);
 			MixpanelService.Track(evt, activity);
-			ShowDialog((Activity)context, "Could not submit", message, null);
+			ShowDialog(activity, "Could not submit", message, null);
 		}
 
 		protected void ShowDialog(Activity activity, String title, String message, Action onClick)
