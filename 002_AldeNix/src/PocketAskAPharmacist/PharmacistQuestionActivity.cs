@@ -129,7 +129,7 @@ namespace AldeNix.PocketAskAPharmacist
             var builder = new AlertDialog.Builder(this);
             builder.SetTitle(Resource.String.sendingQuestionTitle);
 
-            if ((int) code == 202)
+            if (code == HttpStatusCode.Accepted)
             {
 				MixpanelService.Track(new MixpanelPageViewEvent("Messages", "Submit Success"), this);
                 builder.SetMessage(Resource.String.sendingQuestionSuccess)

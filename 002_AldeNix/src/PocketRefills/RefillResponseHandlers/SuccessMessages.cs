@@ -19,7 +19,7 @@ namespace AldeNix.PocketRefills.RefillResponseHandlers
 			var dtVal = (time.Hour * 100) + time.Minute;
 			int dayValue = (int)time.DayOfWeek;
 
-			if (dtVal < 1330 && dayValue < 5) // before 1:30 pm, Sunday through Thursday (5 = Friday)
+			if (dtVal < 1330 && dayValue < (int)DayOfWeek.Friday) // before 1:30 pm, Sunday through Thursday
 			{
 				return "Your order will be ready in one business day after 11:00 AM";
 			}
