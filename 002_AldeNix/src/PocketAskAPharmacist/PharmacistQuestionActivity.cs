@@ -314,9 +314,7 @@ namespace AldeNix.PocketAskAPharmacist
             {
                 var url = PharmacistQuestionsUrl;
 
-                var result = await client.PostAsync(url, new FormUrlEncodedContent(data.ToDictionary()));
-
-                return result;
+                return await client.PostAsync(url, new FormUrlEncodedContent(data.ToDictionary()));
             }
         }
 

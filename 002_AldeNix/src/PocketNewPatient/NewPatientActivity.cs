@@ -96,12 +96,11 @@ namespace AldeNix.PocketNewPatient
 
 		private DatePicker CreateDateOfBirthPicker()
 		{
-			var pDate = new DatePicker(this)
+			return new DatePicker(this)
 			            {
 				            DateTime = DateOfBirth,
 				            MaxDate = Java.Lang.JavaSystem.CurrentTimeMillis()
 			            };
-			return pDate;
 		}
 
 		private AlertDialog CreateDatePickerDialog(DatePicker datePicker)
@@ -175,9 +174,8 @@ namespace AldeNix.PocketNewPatient
 
 		private NewPatientData CreateNewPatient()
 		{
-			var data = new NewPatientData(_viewModel.SelectedLocationId, FirstName.Text, LastName.Text,
+			return new NewPatientData(_viewModel.SelectedLocationId, FirstName.Text, LastName.Text,
 				DateOfBirthString, Phone.Text, Insurance.Text, Physician.Text);
-			return data;
 		}
 
 		private bool ValidateFields()

@@ -67,8 +67,7 @@ namespace AldeNix.PocketNewPatient
 			HttpContent content = new StringContent(serializedData, Encoding.UTF8, "application/json");
 			var url = NewPatientUrl.ToString();
 			Logger.Debug("PATIENT_URL", url);
-			var result = await client.PostAsync(url, content);
-			return result;
+			return await client.PostAsync(url, content);
 		}
 
 		public Pharmacy GetPharmacyFromLocationId (string pharmLocId)

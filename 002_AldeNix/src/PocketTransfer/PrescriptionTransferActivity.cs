@@ -106,13 +106,11 @@ namespace AldeNix.PocketTransfer
 
 		private PrescriptionTransferData CreatePrescriptionTransfer()
 		{
-			var transferData = RXNumber.Text.IsNullOrEmpty()
+			return RXNumber.Text.IsNullOrEmpty()
 						? new PrescriptionTransferData(FirstName.Text, LastName.Text,
 							PrevPharmacyName.Text, PrevPharmacyPhone.Text, _viewModel.SelectedLocationId, MedicationName.Text)
 							: new PrescriptionTransferData(FirstName.Text, LastName.Text,
 							PrevPharmacyName.Text, PrevPharmacyPhone.Text, _viewModel.SelectedLocationId, MedicationName.Text, RXNumber.Text);
-
-			return transferData;
 		}
 
 		private bool ValidateFields()

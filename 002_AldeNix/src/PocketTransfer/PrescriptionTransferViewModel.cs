@@ -79,8 +79,7 @@ namespace AldeNix.PocketTransfer
 			HttpContent content = new StringContent(serializedData, Encoding.UTF8, "application/json");		
 			var url = PrescriptionTransferUrl.ToString();
 			_logger.Debug("PRESCRIPTION_TRANSFER_URL", url);
-			var result = await client.PostAsync(url, content);
-			return result;
+			return await client.PostAsync(url, content);
 		}
 	}
 }
