@@ -85,11 +85,11 @@ namespace AldeNix.PocketProfiles
             _viewModel.BasicInfoViewModel.UpdateUI += SetupFieldVisibility;
             _viewModel.ProfileSaved += (saved, message) =>
             {
-                var b = new Bundle();
-                b.PutString("msg", message);
+                var args = new Bundle();
+                args.PutString("msg", message);
                 RemoveDialog(12);
                 RemoveDialog(13);
-                ShowDialog(saved ? 13 : 12, b);
+                ShowDialog(saved ? 13 : 12, args);
             };
             _viewModel.RetrieveProfile += RetrieveProfile;
             _viewModel.DisplayError += DisplayError;
@@ -163,10 +163,10 @@ namespace AldeNix.PocketProfiles
 
                 if (!result.Result)
                 {
-                    Bundle b = new Bundle();
-                    b.PutString("msg", result.Message);
+                    Bundle args = new Bundle();
+                    args.PutString("msg", result.Message);
                     int id = result.AuthenticationRequired ? 14 : 12; 
-                    ShowDialog(id, b);
+                    ShowDialog(id, args);
                 }
                 else
                 {

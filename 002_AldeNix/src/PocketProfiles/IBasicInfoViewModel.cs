@@ -9,7 +9,7 @@ namespace AldeNix.PocketProfiles
     {
         event Action UpdateUI;
 
-        void SetPharmacyWithName(string pharStr);
+        void SetPharmacyWithName(string pharmName);
 
         DateTime DateOfBirth { get; set; }
 

@@ -62,8 +62,8 @@ namespace AldeNix.PocketProfiles
 		void SetupListView ()
 		{
 			var listView = FindViewById<ListView> (Resource.Id.profileListView);
-			var _selectableProfilesList = _viewModel.ProfileViewModels.Cast<ISelectableViewModel> ().ToList ();
-			_adapter = new SelectableViewModelAdapter (this, Resource.Layout.ListViewRadioItem, Resource.Id.radioBtn, _selectableProfilesList, ProfileWasSelected, true);
+			var selectableProfiles = _viewModel.ProfileViewModels.Cast<ISelectableViewModel> ().ToList ();
+			_adapter = new SelectableViewModelAdapter (this, Resource.Layout.ListViewRadioItem, Resource.Id.radioBtn, selectableProfiles, ProfileWasSelected, true);
 			listView.Adapter = _adapter;
 		}
 

@@ -19,8 +19,8 @@ namespace AldeNix.PocketProfiles
             Profile profile = GetItem(position);
             if (profile != null)
             {
-                TextView tt = myView.FindViewById<TextView>(Resource.Id.textViewItem);
-                tt.Text = profile.userName;
+                TextView textView = myView.FindViewById<TextView>(Resource.Id.textViewItem);
+                textView.Text = profile.userName;
             }
             return myView;
         }

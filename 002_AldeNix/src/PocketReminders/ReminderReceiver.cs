@@ -54,10 +54,10 @@ namespace AldeNix.PocketReminders
 
         static bool ScheduleAlarm(Context context, System.DateTime time, PendingIntent pi)
         {
-            var don = AlarmManager.FromContext(context);
+            var manager = AlarmManager.FromContext(context);
             if (time.IsInTheFuture())
             {
-                don.Set(AlarmType.RtcWakeup, time.ToUniversalTime().ToJavaTimeInMillis(), pi);
+                manager.Set(AlarmType.RtcWakeup, time.ToUniversalTime().ToJavaTimeInMillis(), pi);
                 return true;
             }
             return false;

@@ -27,9 +27,9 @@ namespace AldeNix.PocketMessaging.BasicMessages
 			return messages;
 		}
 
-		public static List<Message> CombineMessages(string oldMessaages, List<Message> newMessages)
+		public static List<Message> CombineMessages(string oldMessages, List<Message> newMessages)
 		{
-			var allMessages = MessageHelper.DeserializeMessages (oldMessaages);
+			var allMessages = MessageHelper.DeserializeMessages (oldMessages);
 			allMessages.AddRange (newMessages);
 
 			return allMessages;
