@@ -21,12 +21,10 @@ namespace AldeNix.PocketProfiles
 
 		public Profile UnBundle()
 		{
-			var profile = new Profile
+			return new Profile
 			{
 				userName = _intent.GetStringExtra("userName")
 			};
-
-			return profile;
 		}
 	}
 }

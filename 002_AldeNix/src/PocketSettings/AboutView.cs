@@ -20,7 +20,7 @@ namespace AldeNix.PocketSettings
         private void Initialize() {
             activity = (AboutActivity)base.Context;
 
-            var inflater = (LayoutInflater)LayoutInflater.From(activity);
+            var inflater = LayoutInflater.From(activity);
             inflater.Inflate(Resource.Layout.about_screen, this, true);
             FindViewById(Resource.Id.oss_license).Click += delegate(object sender, System.EventArgs e)
             {

@@ -66,9 +66,7 @@ namespace AldeNix.PocketMessaging.BasicMessages
 			_logger.Info ("Messages", _urlHelper.GetMessagesUrl(_companyRepo.Company.name, sentSince).ToString ());
 			using (HttpClient client = new HttpClient ()) 
 			{
-				var response = client.GetAsync (_urlHelper.GetMessagesUrl(_companyRepo.Company.name, sentSince)).Result;
-
-				return response;
+				return client.GetAsync (_urlHelper.GetMessagesUrl(_companyRepo.Company.name, sentSince)).Result;
 			}
 		}
 
