@@ -148,7 +148,7 @@ namespace AldeNix.PocketProfiles
 			editor.PutInt ("lockout_" + username, 0);
 			editor.Commit();
 		
-			if (_invokedAction == 1) {
+			if (_invokedAction == (int)ManageProfilesViewModel.InvokedAction.DeleteProfile) {
 				MixpanelService.Track (new MixpanelPageViewEvent("Profiles", "Delete"), this);
 			} 
 			
@@ -176,7 +176,7 @@ namespace AldeNix.PocketProfiles
 				editor.Commit();
 
 				// remove profile
-				_viewModel.ProceedPostValidation(username, 1);
+				_viewModel.ProceedPostValidation(username, (int)ManageProfilesViewModel.InvokedAction.DeleteProfile);
 				RemoveDialog (8);
 			} else { 
 				builder.SetTitle ("Invalid Password");

@@ -164,7 +164,7 @@ namespace AldeNix.PocketProfiles
             }
             else
             {
-                if (_invokedAction == 1)
+                if (_invokedAction == (int)ManageProfilesViewModel.InvokedAction.DeleteProfile)
                     MixpanelService.Track(new MixpanelPageViewEvent("Profiles", "Delete"), this);
 
                 managerViewModel.ProceedPostValidation(username, _invokedAction);
@@ -193,7 +193,7 @@ namespace AldeNix.PocketProfiles
 
                 editor.Remove("lockout_" + username);
                 editor.Commit();
-                managerViewModel.ProceedPostValidation(username, 1);
+                managerViewModel.ProceedPostValidation(username, (int)ManageProfilesViewModel.InvokedAction.DeleteProfile);
                 RemoveDialog(8);
             }
             else
