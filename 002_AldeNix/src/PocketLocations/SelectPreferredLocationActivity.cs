@@ -71,15 +71,15 @@ namespace AldeNix.PocketLocations
             progress.Visibility = ViewStates.Visible;
 
             var syncIntent = new Intent(this, typeof(SyncService));
-            syncIntent.PutExtra("com.elvetec.sync.HIDE_PROGRESS", 0);
-            syncIntent.SetAction("com.elvetec.sync.SYNC_COMPANY");
+            syncIntent.PutExtra(SyncExtras.HIDE_PROGRESS, 0);
+            syncIntent.SetAction(SyncAction.SYNC_COMPANY);
             this.StartService(syncIntent);
         }
 
         public override void OnSyncResult(Intent syncIntent)
         {
             base.OnSyncResult(syncIntent);
-            if (syncIntent.HasExtra("com.elvetec.sync.HIDE_PROGRESS"))
+            if (syncIntent.HasExtra(SyncExtras.HIDE_PROGRESS))
             {
                 progress.Visibility = ViewStates.Invisible;
             }

@@ -67,7 +67,7 @@ namespace AldeNix.PocketReminders
                 var intentToRun = new Intent (this, typeof(ReminderActivity));
                 builder.SetContentIntent (PendingIntent.GetActivity (this, 0, intentToRun, 0));
 
-                var notificationManager = (NotificationManager)GetSystemService ("notification");
+                var notificationManager = (NotificationManager)GetSystemService (NotificationService);
                 if(notificationManager == null)
                     throw new ManagedException ("Notification Manager null (ReminderService: 91)");
 

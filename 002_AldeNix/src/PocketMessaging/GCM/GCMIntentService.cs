@@ -15,7 +15,7 @@ namespace AldeNix.PocketMessaging.GCM
         IPushSubscriber pushSubscriber;
 
 		public GCMIntentService () 
-            : base("YOUR_GCM_SENDER_ID")
+            : base(RalsaNexGCMConstants.SENDER_ID)
 		{
 			var container = TinyIoCContainer.Current;
             preferences = container.Resolve<IPreferences>();

@@ -51,7 +51,7 @@ namespace AldeNix.PocketMessaging.GCM
 			if (registrationId.Equals(string.Empty))
 			{
 				Log.Info(TAG, string.Format("Attempting to register device to Google"));
-				GCMRegistrar.Register(context, new string[] { "YOUR_GCM_SENDER_ID" });
+				GCMRegistrar.Register(context, new string[] { RalsaNexGCMConstants.SENDER_ID });
 			}
 			else
 			{
