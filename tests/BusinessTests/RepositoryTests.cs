@@ -65,7 +65,7 @@ namespace BusinessTests
                 var company = TestData.Company(dir);
                 var pharmacies = new PharmacyRepository(company, new TestLogger());
                 Assert.Equal(4, pharmacies.Count());
-                Assert.Equal(1, pharmacies.ComapnyVersion);
+                Assert.Equal(1, pharmacies.CompanyVersion);
                 Assert.Equal("KeycentrixPharmacy", pharmacies.GetPharmacyFor("002").type);
                 Assert.Equal("003", pharmacies.GetPharmacyWithName("River Rd Pharmacy").location_id);
                 Assert.Same(Pharmacy.NotSetPharmacy, pharmacies.GetPharmacyFor("999"));

@@ -72,7 +72,7 @@ namespace BusinessTests
                     File.WriteAllText(served, JSON.Instance.ToJSON(raised));
                     var version = checker.GetVersionFor(company.Company.name);
                     Assert.Equal(1, version.id);
-                    Assert.True(version.version > new PharmacyRepository(company, new TestLogger()).ComapnyVersion);
+                    Assert.True(version.version > new PharmacyRepository(company, new TestLogger()).CompanyVersion);
 
                     var details = new UpdateCompanyDetailsService(new TestLogger(), _backend.Requestor, _backend.UrlHelper).DownloadDetailsFor(version.id);
                     Assert.True(new UpdateCompanyDetailsRepository(company, new TestLogger()).PerformUpdate(details));

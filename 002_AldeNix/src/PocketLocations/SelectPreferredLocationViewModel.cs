@@ -32,7 +32,7 @@ namespace AldeNix.PocketLocations
 
         public int CurrentVersion
         {
-            get { return repo.ComapnyVersion; }
+            get { return repo.CompanyVersion; }
         }
 
         public string PreferredLocation

@@ -10,7 +10,7 @@ namespace RalsaNexBusiness.CycleTracker
 
 		public long StopTime { get; set; }
 
-	    public string ToPrettyStringString()
+	    public string ToPrettyString()
 	    {
             var start=StartTime.FromJavaTimeInMillis();
             var stop = StopTime.FromJavaTimeInMillis();

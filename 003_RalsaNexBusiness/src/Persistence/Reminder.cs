@@ -55,7 +55,7 @@ namespace RalsaNexBusiness.Persistence
 		public List<DoseReminder> Schedule { get; set; }
 
 		public DateTime NextDose {
-			get { return CaclulateDosageTime(); }
+			get { return CalculateDosageTime(); }
 		}
 
 		public RefillReminder Refill { get; set; }
@@ -65,7 +65,7 @@ namespace RalsaNexBusiness.Persistence
 		}
 
 
-		private DateTime CaclulateDosageTime ()
+		private DateTime CalculateDosageTime ()
 		{
 			if (!Schedule.Any (x => x.IsEnabled))
 				return new DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Local);

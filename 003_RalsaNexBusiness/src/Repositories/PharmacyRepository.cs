@@ -16,7 +16,7 @@ namespace RalsaNexBusiness.Repositories
             _logger = logger;
         }
 
-        public int ComapnyVersion
+        public int CompanyVersion
         {
             get
             {

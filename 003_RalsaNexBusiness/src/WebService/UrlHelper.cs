@@ -17,7 +17,7 @@ namespace RalsaNexBusiness.WebService
         private string _baseUri;
         public const string MEDLINE_PLUS_DRUG_HELPER = "http://m.medlineplus.gov/druginformation.html";
         public const string PRIVACY_POLICY = "http://www.pharmacyapp.example/patient-privacy-policy/";
-        private const string COMPANY_DETAILS__URI_KEY = "company_details";
+        private const string COMPANY_DETAILS_URI_KEY = "company_details";
         private const string GET_PROFILE_URI_KEY = "profile";
         private const string REFILL_REQUEST_URI_KEY = "refill_request";
         private const string VERSION_CHECK_URI_KEY = "version";
@@ -34,7 +34,7 @@ namespace RalsaNexBusiness.WebService
             // '/api/fill_request/?'.
             this._baseUri = config.BaseWebServiceUrl;
             this._relativeUriMap = new Dictionary<string, string>();
-            this._relativeUriMap.Add(COMPANY_DETAILS__URI_KEY, "companies/{0}/detail.json");
+            this._relativeUriMap.Add(COMPANY_DETAILS_URI_KEY, "companies/{0}/detail.json");
             this._relativeUriMap.Add(GET_PROFILE_URI_KEY, "request_profile/?");
             this._relativeUriMap.Add(REFILL_REQUEST_URI_KEY, "fill_request/?");
             this._relativeUriMap.Add(VERSION_CHECK_URI_KEY, @"companies/version.json?company={0}");
@@ -62,7 +62,7 @@ namespace RalsaNexBusiness.WebService
         public Uri GetCompanyInfoRetrievalUrl(int companyId)
         {
             // For example, companyId 42 gives base plus 'companies/42/detail.json'.
-            return new Uri(string.Format("{0}{1}", _baseUri, string.Format(_relativeUriMap[COMPANY_DETAILS__URI_KEY], companyId)));
+            return new Uri(string.Format("{0}{1}", _baseUri, string.Format(_relativeUriMap[COMPANY_DETAILS_URI_KEY], companyId)));
         }
 
         public Uri GetVersionCheckUrl(string companyName)
