@@ -21,9 +21,9 @@ namespace RalsaNexBusiness.Repositories
             var profiles = _connection.Query<RalsaNexBusiness.Domain.Profile>(query, args);
             if (profiles.Count == 0)
                 return null;
-            var profile = profiles.ToList();
-            profile[0].ConfirmPin = profile[0].pin;
-            return profile[0];
+            var profileList = profiles.ToList();
+            profileList[0].ConfirmPin = profileList[0].pin;
+            return profileList[0];
         }
 
         public List<RalsaNexBusiness.Domain.Profile> GetAllProfiles()
@@ -69,9 +69,9 @@ namespace RalsaNexBusiness.Repositories
         {
             if (profile == null)
                 return new ValidationResult(false, "profile passed in was null");
-            var userNameQuery = _connection.Query<RalsaNexBusiness.Domain.Profile>("select * from Profiles where profileId = ?", profile.profileId);
+            var profilesWithId = _connection.Query<RalsaNexBusiness.Domain.Profile>("select * from Profiles where profileId = ?", profile.profileId);
             var isUpdate = false;
-            if (userNameQuery.Count > 0)
+            if (profilesWithId.Count > 0)
                 isUpdate = true;
             else if (_connection.Query<RalsaNexBusiness.Domain.Profile>("select * from Profiles where userName = ?", profile.userName ?? string.Empty).Count > 0)
                 isUpdate = true;
@@ -114,8 +114,8 @@ namespace RalsaNexBusiness.Repositories
 
         public bool AddPatientAuthColumn()
         {
-            string s = "ALTER TABLE Profiles ADD COLUMN patient_auth_code varchar(20)";
-            _connection.Execute(s);
+            string query = "ALTER TABLE Profiles ADD COLUMN patient_auth_code varchar(20)";
+            _connection.Execute(query);
             return true;
         }
 

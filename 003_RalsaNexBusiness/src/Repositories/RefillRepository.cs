@@ -22,12 +22,12 @@ namespace RalsaNexBusiness.Repositories
 				return new ValidationResult(false, "Profile passed in was null");
 			}
 			bool isUpdate = refill.refill_id != -1;
-			var Result = 0;
-			var refillInfo = String.Empty; 
+			var rowsAffected = 0;
+			var query = String.Empty; 
 			object[] refillArgs;
 			if(isUpdate)
 			{
-				refillInfo = @"UPDATE OR FAIL Refills set profile_id =?, rx_number =?, 
+				query = @"UPDATE OR FAIL Refills set profile_id =?, rx_number =?, 
                                         description=?, last_submit_date=?
 										where refill_id=?";
 				refillArgs = new object[] { refill.profile_id, refill.rx_number, refill.description,
@@ -35,15 +35,15 @@ namespace RalsaNexBusiness.Repositories
 			}
 			else
 			{
-				refillInfo = @"INSERT into Refills 
+				query = @"INSERT into Refills 
 						(profile_id, rx_number, description, last_submit_date)
 						VALUES
                         (?, ?, ?, ?)";
 				refillArgs = new object[] { refill.profile_id, refill.rx_number, refill.description,
 				refill.last_submit_date.HasValue ? refill.last_submit_date.ToString() : null };
 			}
-			Result = connection.Execute(refillInfo, refillArgs);
-			return new ValidationResult(Result == 1, Result == 1 ? "refill saved" : "could not save refill");
+			rowsAffected = connection.Execute(query, refillArgs);
+			return new ValidationResult(rowsAffected == 1, rowsAffected == 1 ? "refill saved" : "could not save refill");
 		}
 		public List<Refill> GetRefillsFor(Profile profile)
 		{
@@ -59,12 +59,12 @@ namespace RalsaNexBusiness.Repositories
 				return new ValidationResult(false, "refill passed in was null");
 			}
 			
-			string whereStatement = string.Format(@"delete from refills where refill_id = {0}", refill.refill_id);
+			string deleteStatement = string.Format(@"delete from refills where refill_id = {0}", refill.refill_id);
 			
-			var Result = 0;
+			var rowsAffected = 0;
 			
-			Result = connection.Execute(whereStatement);
-			return new ValidationResult(Result == 1, Result == 1 ? "refill deleted" : "could not delete refill");
+			rowsAffected = connection.Execute(deleteStatement);
+			return new ValidationResult(rowsAffected == 1, rowsAffected == 1 ? "refill deleted" : "could not delete refill");
 		}
 		
 		public Refill GetRefillWith(string rxNumber, Profile profile)

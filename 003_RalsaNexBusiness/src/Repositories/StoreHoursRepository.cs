@@ -32,8 +32,8 @@ namespace RalsaNexBusiness.Repositories {
 		
 		public void AddStoreHoursTo(List<StoreHours> hoursOfOperation, string locationId)
 		{
-			var ph = pharmacyRepo.GetPharmacyFor(locationId);
-			ph.store_hours.AddRange(hoursOfOperation);
+			var pharmacy = pharmacyRepo.GetPharmacyFor(locationId);
+			pharmacy.store_hours.AddRange(hoursOfOperation);
 		}
 		
 		public List<StoreHours> GetStoreHoursFor(string locationId)
