@@ -44,8 +44,7 @@ namespace RalsaNexBusiness.Domain
 			if(number.Length<NumCharsToSkip)
 				return number;
 			var numLength = GetLengthToRead(number.Length);
-			var result = number.Substring(NumCharsToSkip, numLength);
-			return result;
+			return number.Substring(NumCharsToSkip, numLength);
 		}
 
 		private int GetLengthToRead(int rxLength)

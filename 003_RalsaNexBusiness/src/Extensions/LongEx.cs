@@ -7,8 +7,7 @@ namespace RalsaNexBusiness.Extensions
 		public static DateTime FromJavaTimeInMillis (this long javaTimeInMillis)
 		{
 			var start = new DateTime(1970,1,1,0,0,0,DateTimeKind.Utc);
-			var t = start.Add (new TimeSpan (javaTimeInMillis * TimeSpan.TicksPerMillisecond)).ToLocalTime();
-			return t;
+			return start.Add (new TimeSpan (javaTimeInMillis * TimeSpan.TicksPerMillisecond)).ToLocalTime();
 		}
 	}
 }

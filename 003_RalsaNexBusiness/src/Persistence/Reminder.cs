@@ -83,8 +83,7 @@ namespace RalsaNexBusiness.Persistence
 				}
 			}
 			var firstEnabled = Schedule.First (x => x.IsEnabled);
-			var firstReminder = new DateTime (now.Year, now.Month, now.Day, firstEnabled.Hour, firstEnabled.Minute, 0, 0, DateTimeKind.Local).AddDays (1);
-			return firstReminder;
+			return new DateTime (now.Year, now.Month, now.Day, firstEnabled.Hour, firstEnabled.Minute, 0, 0, DateTimeKind.Local).AddDays (1);
 		}
 
 		private DateTime CalculateRefillTime()
@@ -93,8 +92,7 @@ namespace RalsaNexBusiness.Persistence
 
 			var daysPassed = (DateTime.Today - Refill.GetStartedOnDate ()).Days;
 			var daysToAdd = timeBetweenRefills - daysPassed;
-			var refillDate = DateTime.Today.AddDays (daysToAdd).AddHours (Refill.Hour).AddMinutes (Refill.Minute);
-			return refillDate;
+			return DateTime.Today.AddDays (daysToAdd).AddHours (Refill.Hour).AddMinutes (Refill.Minute);
 		}
 
 		public override bool Equals (object obj)

@@ -36,9 +36,7 @@ namespace RalsaNexBusiness.Repositories
         /// </summary>
         public int GetDatabaseVersion()
         {
-            var results = _connection.Query<int>("pragma user_version");
-            var firstResult = _connection.Query<int>("pragma user_version").First();
-            return firstResult;
+            return _connection.Query<int>("pragma user_version").First();
         }
 
         public void SetDatabaseVersion(int version)

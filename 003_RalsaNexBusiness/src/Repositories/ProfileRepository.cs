@@ -52,8 +52,7 @@ namespace RalsaNexBusiness.Repositories
             if (profile == null)
                 return new ValidationResult(false, "profile passed in was null");
             var query = "delete from profiles where userName = ?";
-            var rowsAffected = 0;
-            rowsAffected = _connection.Execute(query, profile.userName ?? string.Empty);
+            var rowsAffected = _connection.Execute(query, profile.userName ?? string.Empty);
             return new ValidationResult(rowsAffected == 1, (rowsAffected == 1) ? "profile deleted" :
             "could not delete profile");
         }
@@ -61,8 +60,7 @@ namespace RalsaNexBusiness.Repositories
         public void SaveRxNumberForProfile(RalsaNexBusiness.Domain.Profile profile)
         {
            var query = "update profiles set rxNumber = ? where profileId = ?";
-            var rowsAffected = 0;
-            rowsAffected = _connection.Execute(query, profile.rxNumber ?? string.Empty, profile.profileId);
+            _connection.Execute(query, profile.rxNumber ?? string.Empty, profile.profileId);
         }
 
         public IValidationResult SaveProfile(RalsaNexBusiness.Domain.Profile profile)
@@ -77,7 +75,6 @@ namespace RalsaNexBusiness.Repositories
                 isUpdate = true;
             if (isUpdate && profile.profileId == -1)
                 return new ValidationResult(false, "userName has been taken. Choose another.");
-            var rowsAffected = 0;
             var insertQuery = string.Empty;
             object dateOfBirth = (!profile.dateOfBirth.HasValue) ? null : profile.dateOfBirth.Value.ToString("s");
             object[] args;
@@ -106,7 +103,7 @@ namespace RalsaNexBusiness.Repositories
                                         profile.rxNumber ?? string.Empty, profile.phoneNumber ?? string.Empty, profile.optional_json ?? string.Empty,
                                         profile.email ?? string.Empty, profile.location_id ?? string.Empty, profile.patient_auth_code ?? string.Empty };
             }
-            rowsAffected = _connection.Execute(insertQuery, args);
+            var rowsAffected = _connection.Execute(insertQuery, args);
             if (!isUpdate && rowsAffected == 1)
                 profile.profileId = _connection.ExecuteScalar<int>("select last_insert_rowid()");
             return new ValidationResult((rowsAffected == 1), (rowsAffected == 1) ? "Profile saved" : "Could not save profile");

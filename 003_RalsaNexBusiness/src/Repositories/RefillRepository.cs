@@ -22,7 +22,6 @@ namespace RalsaNexBusiness.Repositories
 				return new ValidationResult(false, "Profile passed in was null");
 			}
 			bool isUpdate = refill.refill_id != -1;
-			var rowsAffected = 0;
 			var query = String.Empty; 
 			object[] refillArgs;
 			if(isUpdate)
@@ -42,7 +41,7 @@ namespace RalsaNexBusiness.Repositories
 				refillArgs = new object[] { refill.profile_id, refill.rx_number, refill.description,
 				refill.last_submit_date.HasValue ? refill.last_submit_date.ToString() : null };
 			}
-			rowsAffected = connection.Execute(query, refillArgs);
+			var rowsAffected = connection.Execute(query, refillArgs);
 			return new ValidationResult(rowsAffected == 1, rowsAffected == 1 ? "refill saved" : "could not save refill");
 		}
 		public List<Refill> GetRefillsFor(Profile profile)
@@ -61,9 +60,7 @@ namespace RalsaNexBusiness.Repositories
 			
 			string deleteStatement = string.Format(@"delete from refills where refill_id = {0}", refill.refill_id);
 			
-			var rowsAffected = 0;
-			
-			rowsAffected = connection.Execute(deleteStatement);
+			var rowsAffected = connection.Execute(deleteStatement);
 			return new ValidationResult(rowsAffected == 1, rowsAffected == 1 ? "refill deleted" : "could not delete refill");
 		}
 		

@@ -31,8 +31,7 @@ namespace RalsaNexBusiness.WebService.Services
             {
                 return null;
             }
-            var details = JSON.Instance.ToObject<Company>(downloadProfileResult.Message);
-            return details;
+            return JSON.Instance.ToObject<Company>(downloadProfileResult.Message);
         }
     }
 }

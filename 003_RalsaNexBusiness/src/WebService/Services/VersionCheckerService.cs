@@ -30,8 +30,7 @@ namespace RalsaNexBusiness.WebService.Services
                 // always get a value. A parse error is not caught.
                 return new CompanyVersionDTO() { id = -1, version = 1 };
             }
-            var versionDto = JSON.Instance.ToObject<CompanyVersionDTO>(result.Message);
-            return versionDto;
+            return JSON.Instance.ToObject<CompanyVersionDTO>(result.Message);
         }
     }
 }
