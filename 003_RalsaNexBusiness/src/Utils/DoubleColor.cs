@@ -45,7 +45,7 @@ namespace RalsaNexBusiness.Utils {
         }
 
         static double IntToDouble(int val) {
-            return (double) (val / (double) MAX_COLOR_INT_VALUE);
+            return val / (double) MAX_COLOR_INT_VALUE;
         }
 
         public const int MAX_COLOR_INT_VALUE = 255;
