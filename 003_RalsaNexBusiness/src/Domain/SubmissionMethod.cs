@@ -7,9 +7,9 @@ namespace RalsaNexBusiness.Domain
             MethodName = methodName;
         }
 
-        public static readonly SubmissionMethod QuickRefill = new SubmissionMethod("QuickRefill");
-        public static readonly SubmissionMethod ScanAndFill = new SubmissionMethod("ScanAndFill");
-        public static readonly SubmissionMethod ViaProfile = new SubmissionMethod("ViaProfile");
+        public static readonly SubmissionMethod QuickRefill = new SubmissionMethod(QUICKREFILL_STRING);
+        public static readonly SubmissionMethod ScanAndFill = new SubmissionMethod(SCANANDFILL_STRING);
+        public static readonly SubmissionMethod ViaProfile = new SubmissionMethod(VIAPROFILE_STRING);
 
         public const string QUICKREFILL_STRING = "QuickRefill";
         public const string SCANANDFILL_STRING = "ScanAndFill";

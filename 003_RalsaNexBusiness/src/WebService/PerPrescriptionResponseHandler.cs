@@ -36,7 +36,7 @@ namespace RalsaNexBusiness.WebService {
             {
                 if(SubmissionResult.IsAFailureCode(rx.Code))
                 {
-                    responseDictionary["O"].Add(rx);
+                    responseDictionary[SubmissionResult.COULD_NOT_REFILL].Add(rx);
                     continue;
                 }
 
