@@ -74,7 +74,7 @@ namespace RalsaNexBusiness.WebService.DataCreators {
         }
 
         string GetDateOfBirthString(DateTime? dob) {
-            if (!dob.HasValue || dob.HasValue == false) {
+            if (!dob.HasValue) {
                 return null;
             }
 

@@ -55,7 +55,7 @@ namespace RalsaNexBusiness.WebService.DataCreators
                                     DataCreatorUtils.GetAnswersString(refillRequestData));
             // The birth date is sent in the sortable s form only when it has a value. Otherwise no
             // dob field is sent.
-            if ((profile.dateOfBirth != null) && (refillRequestData.Profile.dateOfBirth != null))
+            if (profile.dateOfBirth != null)
             {
                 ret += string.Format("&dob={0}", profile.dateOfBirth.Value.ToString("s"));
             }
