@@ -47,11 +47,11 @@ namespace AldeNix.PocketConnect
             return new SocialMediaLinkAdapter(this, items);
         }
 
-	    private static void AddItem(string item, int drawableId, int stringId, ICollection<SocialMediaItem> items)
+	    private static void AddItem(string link, int drawableId, int stringId, ICollection<SocialMediaItem> items)
 	    {
-	        if(!item.IsNullOrEmpty())
+	        if(!link.IsNullOrEmpty())
 	        {
-	            items.Add(new SocialMediaItem(drawableId, stringId, item));
+	            items.Add(new SocialMediaItem(drawableId, stringId, link));
 	        }
 	    }
 

@@ -15,7 +15,7 @@ namespace AldeNix.PocketDeviceIds
 		private readonly IPreferences _sharedPrefs;
 		private readonly ICompanyRepository _companyRepo;
 		private readonly IUrlHelper _urlHelper;
-		private readonly DeviceId _buildStats;
+		private readonly DeviceId _deviceId;
 
 		public DeviceIdUpdate (ILogger logger, IPreferences preferences, ICompanyRepository companyRepo, IUrlHelper urlHelper, DeviceId deviceId)
 		{
@@ -23,7 +23,7 @@ namespace AldeNix.PocketDeviceIds
 			_sharedPrefs = preferences;
 			_companyRepo = companyRepo;
 			_urlHelper = urlHelper;
-			_buildStats = deviceId;
+			_deviceId = deviceId;
 		}
 
 		public void Send()
@@ -33,7 +33,7 @@ namespace AldeNix.PocketDeviceIds
 
 		private void DeviceIdRequest()
 		{
-			var body = _buildStats.ToJson ();
+			var body = _deviceId.ToJson ();
 			try
 			{
 				HttpResponseMessage response = SendRequest(body);

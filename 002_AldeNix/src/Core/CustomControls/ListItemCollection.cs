@@ -29,15 +29,15 @@ namespace AldeNix.Core.CustomControls
 			List<T> values = null;
 			string sectionName = null;
 			
-			foreach (T length in this.values) {
-				if (length.Label != sectionName) {
-					sectionName = length.Label;
+			foreach (T value in this.values) {
+				if (value.Label != sectionName) {
+					sectionName = value.Label;
 					if (!result.TryGetValue (sectionName, out values)) {
 						values = new List<T> ();
 						result.Add (sectionName, values);
 					}
 				}
-				values.Add (length);
+				values.Add (value);
 			}
 			
 			foreach (List<T> data in result.Values) {
