@@ -18,7 +18,7 @@ namespace AldeNix.Core.Adapters
         private readonly Dictionary<View, EventHandler<CompoundButton.CheckedChangeEventArgs>> _handlers;
 
         public TwoLineCheckedAdapter(Context context, IList<TwoLineCheckedViewModel> viewModels, int listItemResource = Resource.Layout.two_line_check_item)
-            : base(context, 0, (IList<TwoLineCheckedViewModel>)viewModels)
+            : base(context, 0, viewModels)
         {
 			_handlers = new Dictionary<View, EventHandler<CompoundButton.CheckedChangeEventArgs>>();
 			_listItemResource = listItemResource;
