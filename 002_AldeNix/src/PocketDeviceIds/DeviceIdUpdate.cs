@@ -56,9 +56,7 @@ namespace AldeNix.PocketDeviceIds
 				_logger.Debug ("DeviceId", url.ToString ());
 
 				var content = new StringContent(body, Encoding.UTF8, "application/json");
-				var response = client.PutAsync (url, content).Result;
-
-				return response;
+				return client.PutAsync (url, content).Result;
 			}
 		}
 	}
