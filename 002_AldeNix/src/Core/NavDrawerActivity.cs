@@ -37,7 +37,7 @@ namespace AldeNix.Core
     /// </summary>
     public class NavDrawerActivity : BaseActivity
     {
-        const int RefillDialogId = 1;
+        internal const int RefillDialogId = 1;
 
         DrawerLayout _drawer;
         FrameLayout _content;

@@ -10,6 +10,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using RalsaNexBusiness.Domain;
+using AldeNix.Core;
 using AldeNix.Core.Extensions;
 using AldeNix.Mixpanel;
 
@@ -66,7 +67,7 @@ namespace AldeNix.PocketHome
 			{
 				// The page view is tracked before the dialog opens.
 				MixpanelService.Track(new MixpanelPageViewEvent("Refill", "Landing"), Context);
-				Activity.ShowDialog(1);
+				Activity.ShowDialog(NavDrawerActivity.RefillDialogId);
 			};
 		}
 

@@ -14,7 +14,7 @@ namespace AldeNix.Core.CustomControls
 
         const float DEFAULT_ASPECT_RATIO = 1f;
         const bool DEFAULT_ASPECT_RATIO_ENABLED = true;
-        const int DEFAULT_DOMINANT_MEASUREMENT = 0;
+        const int DEFAULT_DOMINANT_MEASUREMENT = MEASUREMENT_WIDTH;
         float _aspectRatio;
         bool _aspectRatioEnabled;
         int _dominantMeasurement;
