@@ -58,7 +58,6 @@ namespace RalsaNexBusiness.WebService
                 using (var client = new WebDownload(20000))
                 {
                     response = client.DownloadString(url);
-                    client.Dispose();
                 }
             }
             catch (Exception ex)
@@ -83,7 +82,6 @@ namespace RalsaNexBusiness.WebService
                     // WebClient keeps its own default timeout here, unlike the 20 seconds on the
                     // GET path.
                     response = client.UploadString(url, "POST", dataString);
-                    client.Dispose();
                 }
             }
             catch (Exception ex)
